@@ -1,0 +1,5 @@
+using UnityEngine;
+
+namespace SysaFen.Core.Commands {
+   public delegate void ArrowCommandHandler(ArrowCommand command);
+}

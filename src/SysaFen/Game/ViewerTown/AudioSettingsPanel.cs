@@ -1,0 +1,88 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+namespace SysaFen.Game.ViewerTown
+{
+    /// <summary>
+    /// Slider changes apply to the AudioManager immediately, so Ok has nothing to commit and only
+    /// hides.
+    /// </summary>
+    public class AudioSettingsPanel : SettingsPanel
+    {
+        [SerializeField]
+        private OptionsSlider masterVolumeSlider;
+        [SerializeField]
+        private OptionsSlider musicVolumeSlider;
+        [SerializeField]
+        private OptionsSlider sfxVolumeSlider;
+
+        public override void Ok()
+        {
+            Hide();
+        }
+
+        /// <summary>
+        /// Awake runs before the first OnEnable, so the channel names are assigned before the
+        /// change handlers are attached.
+        /// </summary>
+        void Awake()
+        {
+            LoadValues();
+        }
+
+        public override void Reset()
+        {
+            var audio = Singleton<AudioManager>.Instance;
+
+            // These channel strings must match the ones assigned in LoadValues. The music slider
+            // uses "AmbVol".
+            audio.ResetVolume("MasterVolume");
+            audio.ResetVolume("AmbVol");
+            audio.ResetVolume("SFXVolume");
+
+            LoadValues();
+        }
+
+        void LoadValues()
+        {
+            var audio = Singleton<AudioManager>.Instance;
+
+            masterVolumeSlider.ChannelName = "MasterVolume";
+            musicVolumeSlider.ChannelName = "AmbVol";
+            sfxVolumeSlider.ChannelName = "SFXVolume";
+
+            masterVolumeSlider.LoadValue(audio.GetVolume("MasterVolume"));
+            musicVolumeSlider.LoadValue(audio.GetVolume("AmbVol"));
+            sfxVolumeSlider.LoadValue(audio.GetVolume("SFXVolume"));
+        }
+
+        void OnEnable()
+        {
+            // Attaching in OnEnable and detaching in OnDisable keeps handlers from being added
+            // twice when the panel is re-enabled.
+            masterVolumeSlider.OnValueChanged += VolumeChanged;
+            musicVolumeSlider.OnValueChanged += VolumeChanged;
+            sfxVolumeSlider.OnValueChanged += VolumeChanged;
+        }
+
+        void OnDisable()
+        {
+            masterVolumeSlider.OnValueChanged -= VolumeChanged;
+            musicVolumeSlider.OnValueChanged -= VolumeChanged;
+            sfxVolumeSlider.OnValueChanged -= VolumeChanged;
+        }
+
+
+        void VolumeChanged(string channelName, float newVolume)
+        {
+            // Changes reported without a channel name are dropped.
+            if (!string.IsNullOrEmpty(channelName))
+            {
+                Singleton<AudioManager>.Instance.SetVolume(channelName, newVolume);
+            }
+        }
+
+
+    }
+}

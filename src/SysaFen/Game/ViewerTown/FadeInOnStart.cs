@@ -1,0 +1,74 @@
+using System.Collections;
+using UnityEngine;
+
+namespace SysaFen.Game.ViewerTown
+{
+    /// <summary>
+    /// Mutes the SFX and ambience channels, then ramps both up once the game is initialized. It
+    /// needs the audio manager ready first, so it can read the saved volumes.
+    /// </summary>
+    public class FadeInOnStart : MonoBehaviour
+    {
+        [SerializeField]
+        float fadeDuration = 2f;
+
+        private float SFXVolStart;
+        private float AMBVolStart;
+
+        void Start()
+        {
+            if(Singleton<AudioManager>.Instance.Initialized)
+            {
+                GetSFXVol();
+            }
+            else
+            {
+                Singleton<AudioManager>.Instance.OnInitialized += GetSFXVol;
+            }
+        }
+
+        void GetSFXVol()
+        {
+            SFXVolStart = Singleton<AudioManager>.Instance.GetVolume("SFXVolume");
+            AMBVolStart = Singleton<AudioManager>.Instance.GetVolume("AmbVol");
+            // Zero becomes -144 dB through LinearToDecibel, which is silent.
+            Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(0));
+            Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(0));
+
+            if (Singleton<Game>.Instance.IsInitialized)
+            {
+                FadeIn();
+            }
+            else
+            {
+                Singleton<Game>.Instance.Initialized += FadeIn;
+            }
+        }
+
+        void FadeIn()
+        {
+            // Removed before starting so the fade runs only once, even if Initialized is raised
+            // again.
+            Singleton<Game>.Instance.Initialized -= FadeIn;
+            StartCoroutine(HandleFadeIn());
+        }
+
+        IEnumerator HandleFadeIn()
+        {
+            float volume = 0f;
+            // Both channels go up to the SFX start level, so ambience ends at the SFX volume, not
+            // its own saved one. If the SFX level is zero, the loop never runs and both stay
+            // muted.
+            while (volume < SFXVolStart)
+            {
+                yield return new WaitForFixedUpdate();
+                // Rises by one full unit per fadeDuration seconds. With 2 s and a 0.02 s step,
+                // that is 0.01 per step, so a target of 0.8 takes about 1.6 s.
+                volume = Mathf.Clamp(volume + Time.fixedDeltaTime / fadeDuration, 0, SFXVolStart);
+                Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(volume));
+                Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(volume));
+            }
+        }
+
+    }
+}
