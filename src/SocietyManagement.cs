@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using RoboRyanTron.Unite2017.Events;
 using UnityEngine;
 using SysaFen.Game.ViewerTown;
-using SysaFen.Backend.Streamer;
-using SysaFen.Backend.Streamer.DataObjects;
-using SysaFen.IO;
-using SysaFen.Server.DataObjects;
 
 public class SocietyManagement : Singleton<SocietyManagement> {
     [Header("References")]

@@ -1,4 +1,3 @@
-using RoboRyanTron.Unite2017.Events;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -150,6 +150,8 @@ public class ViewerPanel : MonoBehaviour
 
     public void MoveCameraToViewer()
     {
+        // Follows the panel's character, not whatever target a highlight set last.
+        CameraMovementManager.Instance.LockSpySatelliteOnInhabitant(currentViewer);
         CameraMovementManager.Instance.StartFollowCam();
     }
 

@@ -33,7 +33,7 @@ namespace SysaFen.Core {
          WebRequestResponseDelegate callback
       );
 
-      Task<WebRequestResponse> MakeWebRequest(string url, Dictionary<string,string> headers, string method, string body);
+      Task<WebRequestResponse> MakeWebRequest(string url, Dictionary<string,string> headers = null, string method = "GET", string body = null);
 
       void MakeWebRequestTexture(
          string url, 
@@ -43,7 +43,7 @@ namespace SysaFen.Core {
          WebRequestTextureResponseDelegate callback
       );
 
-      Task<WebRequestTextureResponse> MakeWebRequestTexture(string url, Dictionary<string,string> headers, string method, string body);
+      Task<WebRequestTextureResponse> MakeWebRequestTexture(string url, Dictionary<string,string> headers = null, string method = "GET", string body = null);
 
       /// <summary>
       /// Engine time in seconds; IStreamPlayer.LastActivity is a float and can be compared against

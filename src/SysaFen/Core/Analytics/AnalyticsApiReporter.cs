@@ -45,7 +45,7 @@ namespace SysaFen.Core.Analytics
             {
                 {"game", MelraVia.GAME_NAME },
                 {"game_version", MelraVia.GAME_VERSION },
-                {"core_version", MelraVia.CORE_VERSION  },
+                {"core_version", MelraVia.MELRAVIA_VERSION  },
                 {"viewers", viewersAtStart }
             };
             await SendAnalytic(GAME_STARTED, obj);
@@ -58,7 +58,7 @@ namespace SysaFen.Core.Analytics
             {
                     {"game", MelraVia.GAME_NAME },
                     {"game_version", MelraVia.GAME_VERSION },
-                    {"core_version", MelraVia.CORE_VERSION  },
+                    {"core_version", MelraVia.MELRAVIA_VERSION  },
                     {"viewersAtStart" , viewersAtStart },
                     { "viewersAtEnd", viewersAtEnd },
                     { "playerCount" , playerCount },

@@ -122,6 +122,11 @@ namespace SysaFen.Core.Config
             {
                 Debug.LogWarning($"[{nameof(MainConfig)}] Warning! no config file found");
             }
+            // Mono raises this where Unity's runtime raises the IsolatedStorageException above: no config folder.
+            catch (DirectoryNotFoundException)
+            {
+                Debug.LogWarning($"[{nameof(MainConfig)}] Warning! no config file found");
+            }
         }
 
         public void SaveToFile()

@@ -58,6 +58,11 @@ namespace SysaFen.Core.Config
             {
                 Debug.LogWarning($"[{nameof(MixerConfig)}] Warning! no config file found");
             }
+            // Mono raises this where Unity's runtime raises the IsolatedStorageException above: no config folder.
+            catch (DirectoryNotFoundException)
+            {
+                Debug.LogWarning($"[{nameof(MixerConfig)}] Warning! no config file found");
+            }
         }
 
         private void Verify()

@@ -52,6 +52,11 @@ namespace SysaFen.Core.Config
             {
                 Debug.LogWarning($"[{nameof(TwitchConfig)}] Warning! no config file found");
             }
+            // Mono raises this where Unity's runtime raises the IsolatedStorageException above: no config folder.
+            catch (DirectoryNotFoundException)
+            {
+                Debug.LogWarning($"[{nameof(TwitchConfig)}] Warning! no config file found");
+            }
         }
 
         private void Verify()

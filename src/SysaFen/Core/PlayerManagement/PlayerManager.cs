@@ -1,4 +1,3 @@
-using MelraVia;
 using SysaFen.Core.Commands;
 using SysaFen.Core.StreamAPIUtil;
 using System;
@@ -32,7 +31,7 @@ namespace SysaFen.Core.PlayerManagement
         internal override Task<bool> Initialize()
         {
             //register to StreamChat messages
-            StreamChat.OnChatMessage += MessageHandler;
+            MelraVia.StreamChat.OnChatMessage += MessageHandler;
 
             // Subscribes again every time it runs. Reinitialize therefore adds a second set of
             // command handlers to the same CommandManager unless Destroy ran in between.
@@ -65,7 +64,7 @@ namespace SysaFen.Core.PlayerManagement
             OnInactivePlayer = new InactivePlayerHandler(_ => { });
             OnChatMessage = new ChatMessageHandler((chatter, message) => { });
 
-            StreamChat.OnChatMessage += MessageHandler;
+            MelraVia.StreamChat.OnChatMessage += MessageHandler;
 
             SetupCommandManager();
 

@@ -1,4 +1,3 @@
-using MelraVia;
 using SysaFen.Core.Commands;
 using SysaFen.Core.StreamAPIUtil;
 using System;

@@ -1,4 +1,3 @@
-using MelraVia;
 using SysaFen.Core.Config;
 using System;
 using System.Collections.Generic;
@@ -30,7 +29,7 @@ namespace SysaFen.Core.StreamAPIUtil
 
         internal override async Task<bool> Initialize()
         {
-            var mainConfig = ConfigRegistry.GetConfig<MainConfig>();
+            var mainConfig = MelraVia.ConfigRegistry.GetConfig<MainConfig>();
             CurrentPlatform = mainConfig.CurrentPlatform;
 
             switch (CurrentPlatform)

@@ -1,4 +1,3 @@
-using MelraVia;
 using SysaFen.Core.Config;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +32,7 @@ namespace SysaFen.Core.StreamAPIUtil
 
         internal override Task<bool> Initialize()
         {
-            var twitchConfig = ConfigRegistry.GetConfig<TwitchConfig>();
+            var twitchConfig = MelraVia.ConfigRegistry.GetConfig<TwitchConfig>();
             userId = twitchConfig.UserId;
             authHeader = "Bearer " + twitchConfig.OAuthToken;
             twitchHeaders = new Dictionary<string, string>()

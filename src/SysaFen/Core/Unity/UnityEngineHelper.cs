@@ -77,7 +77,7 @@ namespace SysaFen.Core.Unity
         /// Wraps the callback as a task; it never completes for methods other than GET or POST,
         /// since no callback runs then.
         /// </summary>
-        public Task<WebRequestResponse> MakeWebRequest(string url, Dictionary<string, string> headers, string method, string body)
+        public Task<WebRequestResponse> MakeWebRequest(string url, Dictionary<string, string> headers = null, string method = "GET", string body = null)
         {
             var requestTask = new TaskCompletionSource<WebRequestResponse>();
 
@@ -157,7 +157,7 @@ namespace SysaFen.Core.Unity
             StartCoroutine(MakeWebRequestTextureCo(url, headers, method, body, callback));
         }
 
-        public Task<WebRequestTextureResponse> MakeWebRequestTexture(string url, Dictionary<string, string> headers, string method, string body)
+        public Task<WebRequestTextureResponse> MakeWebRequestTexture(string url, Dictionary<string, string> headers = null, string method = "GET", string body = null)
         {
             var requestTask = new TaskCompletionSource<WebRequestTextureResponse>();
 

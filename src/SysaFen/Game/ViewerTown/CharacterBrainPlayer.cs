@@ -1,36 +1,122 @@
-using System;
-using SysaFen.Core.Unity;
+using System.Collections;
 using UnityEngine;
 
 namespace SysaFen.Game.ViewerTown
 {
     /// <summary>
-    /// Drives a character from its viewer's chat.
+    /// Drives a viewer's character from chat input and, when the viewer is quiet, from random idle
+    /// abilities.
     /// </summary>
     [System.Serializable]
     public class CharacterBrainPlayer : CharacterBrain
     {
+        private Viewer viewer;
+        private Coroutine idleCoroutine;
+
         public CharacterBrainPlayer(Viewer viewer)
         {
             this.viewer = viewer;
         }
 
-        Viewer viewer;
-
-        public override void HandleInput(string input)
+        ~CharacterBrainPlayer()
         {
-            if (input.StartsWith("!"))
+            if (idleCoroutine != null)
             {
-                // "!goto house" becomes ["goto","house"]. Unknown commands fall back to being
-                // shown as speech, "!" included.
-                if (!characterMovement.ExecuteAbility(input.TrimStart('!').TrimEnd().Split(' ')))
+                character.StopCoroutine(idleCoroutine);
+                idleCoroutine = null;
+            }
+        }
+
+        public override void Initialize(CharacterManager character, CharacterMovement characterMovement)
+        {
+            base.Initialize(character, characterMovement);
+
+            characterMovement.ExecutedAbilityFinished += OnAbilityFinished;
+
+            // Guarded so a repeated Initialize never starts a second idle loop alongside the
+            // first.
+            if (idleCoroutine == null)
+            {
+                idleCoroutine = character.StartCoroutine(IdleCoroutine());
+            }
+        }
+
+        public override void HandleInput(string input) 
+        {
+            // Input starting with '!' is a command; anything else, including empty input, is
+            // treated as speech.
+            if (input.Length > 0 && input[0] == '!')
+            {
+                // Execute ability
+                input = input.TrimStart('!').ToLower();
+                // RemoveEmptyEntries collapses repeated spaces, so "!jump  high" gives ["jump",
+                // "high"].
+                string[] args = input.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+                if (characterMovement.ExecuteAbility(args))
                 {
-                    characterMovement.Talk(input);
+                    // A successful command pauses idling; OnAbilityFinished restarts it once the
+                    // ability ends.
+                    StopIdleRoutine();
+                    // Update statistics
+                    character.Statistics.IncreaseCommand(args[0]);
                 }
+            }
+            else if (characterMovement.Talk(input))
+            {
+                ChatHistoryManager.AddMessage(character.Viewer, input);
+                // Update statistics
+                character.Statistics.IncreaseMessages();
+
+                // Speech does not stop an ability, but it restarts the idle loop if nothing is
+                // running.
+                if (idleCoroutine == null)
+                {
+                    idleCoroutine = character.StartCoroutine(IdleCoroutine());
+                }
+            }
+        }
+
+        private void OnAbilityFinished()
+        {
+            if (idleCoroutine == null)
+            {
+                idleCoroutine = character.StartCoroutine(IdleCoroutine());
+            }
+        }
+
+        private void StopIdleRoutine()
+        {
+            if (idleCoroutine != null)
+            {
+                character.StopCoroutine(idleCoroutine);
+                idleCoroutine = null;
+            }
+        }
+
+        /// <summary>
+        /// Waits 7.5 seconds, then tries up to five random abilities; if all five fail it schedules
+        /// a fresh run, so idling never ends on its own.
+        /// </summary>
+        private IEnumerator IdleCoroutine()
+        {
+            yield return new WaitForSeconds(7.5f);
+
+            int triesLeft = 5;
+            bool abilityDecution = false;
+            while (triesLeft > 0 && !abilityDecution)
+            {
+                abilityDecution = characterMovement.ExecuteRandomAbility();
+                triesLeft--;
+            }
+
+            if (abilityDecution)
+            {
+                // Cleared on success so OnAbilityFinished can start the next idle cycle.
+                idleCoroutine = null;
             }
             else
             {
-                characterMovement.Talk(input);
+                idleCoroutine = character.StartCoroutine(IdleCoroutine());
             }
         }
     }

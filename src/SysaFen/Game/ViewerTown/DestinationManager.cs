@@ -21,8 +21,8 @@ namespace SysaFen.Game.ViewerTown
         {
             base.Awake();
             // Weights are relative: 1 and 0 send every character to a building, never to the park.
-            probabilities.Add(new (float, Func<Vector3>)(1, GetBuildingPosition));
-            probabilities.Add(new (float, Func<Vector3>)(0f, GetSpawnParkPosition));
+            probabilities.Add((1, GetBuildingPosition));
+            probabilities.Add((0f, GetSpawnParkPosition));
         }
 
         public Vector3 GetSpawnParkPosition()

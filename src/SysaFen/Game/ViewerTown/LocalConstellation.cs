@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using static SysaFen.Core.MelraVia;
-using static SysaFen.Core.StreamChatUtil;
+using SysaFen.Core.StreamChatUtil;
 
 namespace SysaFen.Game.ViewerTown
 {

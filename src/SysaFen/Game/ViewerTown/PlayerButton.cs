@@ -21,9 +21,10 @@ namespace SysaFen.Game.ViewerTown
         {
             viewer = player;
             // The serialized references are overwritten by the first matching children, so the
-            // prefab must have the intended Button and label first in hierarchy order.
-            button = GetComponentInChildren<Button>();
-            playerName = GetComponentInChildren<TextMeshProUGUI>();
+            // prefab must have the intended Button and label first in hierarchy order. Inactive
+            // ones count: the city hall fills its lists while it is still hidden.
+            button = GetComponentInChildren<Button>(true);
+            playerName = GetComponentInChildren<TextMeshProUGUI>(true);
 
             playerName.SetText(player.Nickname);
         }

@@ -1,0 +1,56 @@
+// Stand-in for UnityEngine.Rect (Unity is not available here): an axis-aligned 2D rectangle.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        private float m_XMin;
+        private float m_YMin;
+        private float m_Width;
+        private float m_Height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            m_XMin = x;
+            m_YMin = y;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public float x { get { return m_XMin; } set { m_XMin = value; } }
+        public float y { get { return m_YMin; } set { m_YMin = value; } }
+        public float width { get { return m_Width; } set { m_Width = value; } }
+        public float height { get { return m_Height; } set { m_Height = value; } }
+        public Vector2 position { get { return new Vector2(m_XMin, m_YMin); } set { m_XMin = value.x; m_YMin = value.y; } }
+        public Vector2 size { get { return new Vector2(m_Width, m_Height); } set { m_Width = value.x; m_Height = value.y; } }
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= Math.Min(m_XMin, m_XMin + m_Width) && point.x < Math.Max(m_XMin, m_XMin + m_Width)
+                && point.y >= Math.Min(m_YMin, m_YMin + m_Height) && point.y < Math.Max(m_YMin, m_YMin + m_Height);
+        }
+
+        public static bool operator ==(Rect a, Rect b)
+        {
+            return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
+        }
+
+        public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+
+        public bool Equals(Rect other) { return this == other; }
+
+        public override bool Equals(object other) { return other is Rect && this == (Rect)other; }
+
+        public override int GetHashCode()
+        {
+            return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+        }
+    }
+}
