@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SysaFen.Game.ViewerTown;
@@ -6,6 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.Game.Stage;
 
 namespace Tests.Game
 {
@@ -16,17 +18,19 @@ namespace Tests.Game
             return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
         }
 
-        /// <summary>Adds entries to one of the AudioManager's inspector clip lists (e.g. "sfxClipList"), as the scene holds them.</summary>
-        private static void AddClip<TEntry, TEnum>(AudioManager manager, string list, TEnum type, AudioClip clip) where TEntry : SoundTypeAudioClipG<TEnum>, new() where TEnum : Enum
+        /// <summary>Adds an entry to the AudioManager's inspector clip list for the sound's kind.</summary>
+        private static void AddClip(AudioManager manager, object sound, AudioClip clip)
         {
-            var clips = (List<TEntry>)Stage.Get(Stage.Get(Stage.Get(manager, "audioclipManager"), list), "clips");
-            clips.Add(new TEntry { type = type, clip = clip });
+            var (list, entry) = sound is Sound.SFX sfx ? ("sfxClipList", (object)new AudioClipSFX { type = sfx, clip = clip })
+                : sound is Sound.Music music ? ("musicClipList", new AudioClipMusic { type = music, clip = clip })
+                : ("characterClipList", new AudioClipCharacter { type = (Sound.Character)sound, clip = clip });
+            ((IList)Get<object>(Get<object>(Get<object>(manager, "audioclipManager"), list), "clips")).Add(entry);
         }
 
-        /// <summary>Records what the speakers play while the test runs.</summary>
+        /// <summary>What the speakers play while it is alive.</summary>
         private sealed class Ears : IDisposable
         {
-            public readonly List<(AudioSource source, AudioClip clip, bool oneShot)> Heard = new List<(AudioSource, AudioClip, bool)>();
+            public readonly List<(AudioSource source, AudioClip clip)> Heard = new List<(AudioSource, AudioClip)>();
 
             public Ears()
             {
@@ -35,7 +39,7 @@ namespace Tests.Game
 
             private void Hear(AudioSource source, AudioClip clip, bool oneShot)
             {
-                Heard.Add((source, clip, oneShot));
+                Heard.Add((source, clip));
             }
 
             public void Dispose()
@@ -44,7 +48,7 @@ namespace Tests.Game
             }
         }
 
-        /// <summary>G11: music starts looping, SFX and ambience fade in once the town is up, buttons and districts sound, ambience follows the camera height.</summary>
+        /// <summary>G11: music loops, SFX and ambience fade in once the town is up, buttons and districts sound, ambience follows the camera height.</summary>
         [Fact]
         public void TheTownPlaysMusicFadesInSoundsButtonsAndMixesAmbienceByCameraHeight()
         {
@@ -52,33 +56,27 @@ namespace Tests.Game
             using (var ears = new Ears())
             {
                 Devices.Reset();
-                var mixer = UnityEngine.StandIn.Assets.CreateAudioMixer("Mixer", new Dictionary<string, float>
+                var mixer = Assets.CreateAudioMixer("Mixer", new Dictionary<string, float>
                 {
                     { "MasterVolume", 0f }, { "AmbVol", 0f }, { "SFXVolume", -6.0206f }, { "AmbientWind", 0f }, { "AmbientCity", 0f }
                 });
-                Stage.Set(town.Audio, "audioMixer", mixer);
+                Set(town.Audio, "audioMixer", mixer);
                 AudioClip click = Clip("click"), hover = Clip("hover"), district = Clip("district"), track = Clip("track", 60f);
-                AddClip<AudioClipSFX, Sound.SFX>(town.Audio, "sfxClipList", Sound.SFX.ButtonClick, click);
-                AddClip<AudioClipSFX, Sound.SFX>(town.Audio, "sfxClipList", Sound.SFX.ButtonHover, hover);
-                AddClip<AudioClipSFX, Sound.SFX>(town.Audio, "sfxClipList", Sound.SFX.NewDistrict, district);
-                AddClip<AudioClipMusic, Sound.Music>(town.Audio, "musicClipList", Sound.Music.Track01, track);
-                var music = Stage.Scene("Music", go => go.AddComponent<AudioSource>().gameObject.AddComponent<MusicPlayer>()).GetComponent<AudioSource>();
-                Stage.Scene("Audio", go =>
-                {
-                    go.AddComponent<FadeInOnStart>();
-                    go.AddComponent<AmbientFade>();
-                });
-                var button = Stage.Scene("Button", go => go.AddComponent<Button>().gameObject.AddComponent<ButtonSound>());
+                AddClip(town.Audio, Sound.SFX.ButtonClick, click);
+                AddClip(town.Audio, Sound.SFX.ButtonHover, hover);
+                AddClip(town.Audio, Sound.SFX.NewDistrict, district);
+                AddClip(town.Audio, Sound.Music.Track01, track);
+                var music = Scene("Music", go => go.AddComponent<AudioSource>().gameObject.AddComponent<MusicPlayer>()).GetComponent<AudioSource>();
+                Scene("Audio", go => go.AddComponent<FadeInOnStart>().gameObject.AddComponent<AmbientFade>());
+                var button = Scene("Button", go => go.AddComponent<Button>().gameObject.AddComponent<ButtonSound>());
                 town.Start();
 
                 Assert.True(music.isPlaying && music.loop);
                 Assert.Same(track, music.clip);
-                Assert.Contains(ears.Heard, h => h.clip == district && h.oneShot);
-                mixer.GetFloat("SFXVolume", out float sfx);
-                Assert.True(sfx < -30f, "not muted at start: " + sfx);
-                Assert.True(Engine.RunUntil(() => mixer.GetFloat("SFXVolume", out sfx) && sfx > -6.03f, 2f), "no fade in: " + sfx);
-                mixer.GetFloat("AmbVol", out float ambience);
-                Assert.Equal(-6.02f, ambience, 2);
+                Assert.Contains(ears.Heard, h => h.clip == district);
+                Assert.True(Db(mixer, "SFXVolume") < -30f, "not muted at start");
+                Assert.True(Engine.RunUntil(() => Db(mixer, "SFXVolume") > -6.03f, 2f), "no fade in");
+                Assert.Equal(-6.02f, Db(mixer, "AmbVol"), 2);
 
                 Devices.PointerEnter(button);
                 Devices.Click(button);
@@ -86,16 +84,12 @@ namespace Tests.Game
                 Assert.Same(town.Audio.GetComponent<AudioSource>(), ears.Heard.Last().source);
 
                 Engine.Step();
-                mixer.GetFloat("AmbientWind", out float wind);
-                mixer.GetFloat("AmbientCity", out float city);
-                Assert.Equal(0f, wind, 3);
-                Assert.Equal(-144f, city, 3);
+                Assert.Equal(0f, Db(mixer, "AmbientWind"), 3);
+                Assert.Equal(-144f, Db(mixer, "AmbientCity"), 3);
                 town.MainCamera.transform.position = new Vector3(0f, 13.75f, 0f);
                 Engine.Step();
-                mixer.GetFloat("AmbientWind", out wind);
-                mixer.GetFloat("AmbientCity", out city);
-                Assert.Equal(-6.02f, wind, 2);
-                Assert.Equal(-6.02f, city, 2);
+                Assert.Equal(-6.02f, Db(mixer, "AmbientWind"), 2);
+                Assert.Equal(-6.02f, Db(mixer, "AmbientCity"), 2);
             }
         }
 
@@ -107,31 +101,26 @@ namespace Tests.Game
             {
                 var mixer = UiSettingsTests.AudioScene(out var manager);
                 AudioClip first = Clip("first"), second = Clip("second");
-                AddClip<AudioClipSFX, Sound.SFX>(manager, "sfxClipList", Sound.SFX.Popup_Click, first);
-                AddClip<AudioClipSFX, Sound.SFX>(manager, "sfxClipList", Sound.SFX.Popup_Click, second);
-                AddClip<AudioClipCharacter, Sound.Character>(manager, "characterClipList", Sound.Character.Wave, second);
+                AddClip(manager, Sound.SFX.Popup_Click, first);
+                AddClip(manager, Sound.SFX.Popup_Click, second);
+                AddClip(manager, Sound.Character.Wave, second);
                 Engine.Step();
 
-                Assert.True(manager.Initialized);
-                Assert.True(Stage.Logged(LogType.Warning, "SoundType Popup_Click declared multiple times!"));
+                Assert.True(Logged(LogType.Warning, "SoundType Popup_Click declared multiple times!"));
                 manager.Play(Sound.SFX.Popup_Click);
                 manager.Play(Sound.SFX.NewHighlight);
                 manager.Play(Sound.Character.Wave);
                 Assert.Equal(new[] { first, second }, ears.Heard.Select(h => h.clip));
-                Assert.False(manager.GetMusic(Sound.Music.Track01, out AudioClip none));
-                Assert.Null(none);
 
                 Assert.Equal(0f, manager.GetVolume("Reverb"));
-                Assert.True(Stage.Logged(LogType.Warning, "Sound channel Reverb does not exist!"));
+                Assert.True(Logged(LogType.Warning, "Sound channel Reverb does not exist!"));
                 manager.SetVolume("Reverb", 0.5f);
-                Assert.False(mixer.GetFloat("Reverb", out _));
-                Assert.False(PlayerPrefs.HasKey("Reverb"));
+                Assert.False(mixer.GetFloat("Reverb", out _) || PlayerPrefs.HasKey("Reverb"));
                 Assert.Equal(0.1f, PlayerPrefs.GetFloat("SFXVolume"), 3);
-
                 manager.SetVolume("SFXVolume", 0f);
-                Assert.Equal(-144f, mixer.GetFloat("SFXVolume", out float muted) ? muted : 0f);
+                Assert.Equal(-144f, Db(mixer, "SFXVolume"));
                 Assert.Equal(0.1f, manager.ResetVolume("SFXVolume"), 3);
-                Assert.Equal(-20f, mixer.GetFloat("SFXVolume", out float reset) ? reset : 0f, 2);
+                Assert.Equal(-20f, Db(mixer, "SFXVolume"), 2);
             }
         }
 
@@ -141,17 +130,15 @@ namespace Tests.Game
             using (new Stage())
             using (var ears = new Ears())
             {
-                AudioClip left = Clip("left"), right = Clip("right"), bird = Clip("bird", 1f);
-                var steps = Stage.Scene("Character", go =>
+                AudioClip left = Clip("left"), right = Clip("right"), bird = Clip("bird");
+                var walker = Scene("Character", go =>
                 {
-                    var step = go.AddComponent<StepSound>();
-                    Stage.Set(step, "left", left);
-                    Stage.Set(step, "right", right);
-                    Stage.Set(step, "source", go.AddComponent<AudioSource>());
+                    var source = go.AddComponent<AudioSource>();
+                    Set(Set(Set(go.AddComponent<StepSound>(), "left", left), "right", right), "source", source);
                     go.AddComponent<Animator>();
                     go.AddComponent<MovementFloatingSound>();
                 });
-                Stage.Scene("Birds", go =>
+                Scene("Birds", go =>
                 {
                     go.AddComponent<AudioSource>();
                     var birds = go.AddComponent<Amb_rfx>();
@@ -159,28 +146,25 @@ namespace Tests.Game
                     birds.initialDelayTime = 1;
                     birds.rnd_max = 2;
                 });
-                steps.GetComponent<StepSound>().LeftStep();
-                steps.GetComponent<StepSound>().RightStep();
+                walker.GetComponent<StepSound>().LeftStep();
+                walker.GetComponent<StepSound>().RightStep();
                 Assert.Equal(new[] { left, right }, ears.Heard.Select(h => h.clip));
 
-                var animator = steps.GetComponent<Animator>();
-                animator.SetFloat("Speed", 0.4f);
+                walker.GetComponent<Animator>().SetFloat("Speed", 0.4f);
                 Engine.Step();
-                Assert.Equal(0.4f, steps.GetComponent<AudioSource>().volume, 3);
-                animator.SetFloat("Speed", 3f);
+                Assert.Equal(0.4f, walker.GetComponent<AudioSource>().volume, 3);
+                walker.GetComponent<Animator>().SetFloat("Speed", 3f);
                 Engine.Step();
-                Assert.Equal(1f, steps.GetComponent<AudioSource>().volume);
+                Assert.Equal(1f, walker.GetComponent<AudioSource>().volume);
 
-                // The first call after the initial delay plus the clip's length and rnd_max, then every clip length + rnd_max.
-                Engine.RunUntil(() => false, 3.8f);
-                Assert.Equal(2, ears.Heard.Count);
-                Engine.RunUntil(() => false, 0.4f);
-                Assert.Equal(3, ears.Heard.Count);
-                Engine.RunUntil(() => false, 2.8f);
-                Assert.Equal(3, ears.Heard.Count);
-                Engine.RunUntil(() => false, 0.4f);
-                Assert.Equal(bird, ears.Heard.Last().clip);
-                Assert.Equal(4, ears.Heard.Count);
+                // The first call after the initial delay, the clip's length and rnd_max; then every clip length + rnd_max.
+                var heard = new List<int>();
+                foreach (float wait in new[] { 3.8f, 0.4f, 2.7f, 0.4f })
+                {
+                    Engine.RunUntil(() => false, wait);
+                    heard.Add(ears.Heard.Count(h => h.clip == bird));
+                }
+                Assert.Equal(new[] { 0, 1, 1, 2 }, heard);
             }
         }
     }

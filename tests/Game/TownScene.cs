@@ -11,7 +11,6 @@ using SysaFen.Game.ViewerTown;
 using SysaFen.Tests;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -23,8 +22,8 @@ namespace Tests.Game
     /// The town's scene for a test, in a CoreSandbox (temp working dir, no core, so the town runs on the local
     /// community state). StreamingAssets/Logdata holds the shipped init files of channel 10000001 and the given log.
     /// Districts are 20 units wide (prefab scale 20) with plotsPerDistrict plots; every character prefab part the
-    /// scripts read is there. cameraAndPanels adds the camera rig, the highlight and the viewer panel.
-    /// Build, optionally add parts, then Start() steps until the game is initialized.
+    /// scripts read is there. cameraAndPanels adds the camera rig, the highlight and the viewer panel. Objects wake when
+    /// built; Start() steps until the game is initialized (add scene parts of your own before it).
     /// </summary>
     internal sealed class TownScene : IDisposable
     {

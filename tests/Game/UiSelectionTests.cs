@@ -1,0 +1,95 @@
+using SysaFen.Game.ViewerTown;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.StandIn;
+using Xunit;
+using static Tests.Game.Stage;
+
+namespace Tests.Game
+{
+    public class UiSelectionTests
+    {
+        private static Color Tint(Component owner)
+        {
+            var selection = (Component)owner.GetComponentInChildren<CharacterSelection>() ?? owner.GetComponentInChildren<BuildingSelection>();
+            return selection.GetComponent<MeshRenderer>().material.GetColor("_BaseColor");
+        }
+
+        /// <summary>G13: a selected character lights up with its house, hover never overrides the selection, signs show avatars.</summary>
+        [Fact]
+        public void SelectionLightsACharacterWithItsHouseAndHoverLeavesTheSelectionAlone()
+        {
+            using (var town = new TownScene())
+            {
+                var handler = Scene("Selection", go => go.AddComponent<SelectionHandler>()).GetComponent<SelectionHandler>();
+                town.Start();
+                var dave = town.Character("Dave");
+                var alice = town.Character("Alice");
+                town.Municipality.GetViewerPlot(dave.Viewer, out DevelopablePlot davesHouse);
+                town.Municipality.GetViewerPlot(alice.Viewer, out DevelopablePlot alicesHouse);
+                Color none = new Color(0f, 0f, 0f, 0f), hover = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+                Assert.Equal(none, Tint(dave));
+
+                handler.Select(dave);
+                Assert.Equal(Color.white, Tint(dave));
+                Assert.Equal(Color.white, Tint(davesHouse));
+                handler.Hover(alice, alicesHouse);
+                Assert.Equal(hover, Tint(alice));
+                Assert.Equal(hover, Tint(alicesHouse));
+                handler.Hover(dave, davesHouse);
+                Assert.Equal(Color.white, Tint(davesHouse));
+                handler.Hover(davesHouse, dave);
+                Assert.Equal(Color.white, Tint(dave));
+                Assert.Equal(Color.white, Tint(davesHouse));
+                Assert.Equal(none, Tint(alice));
+                handler.Select(alicesHouse);
+                Assert.Equal(none, Tint(dave));
+                Assert.Equal(none, Tint(davesHouse));
+                Assert.Equal(Color.white, Tint(alice));
+                handler.UnselectCurrent();
+                Assert.Equal(none, Tint(alicesHouse));
+
+                var sign = davesHouse.GetComponentInChildren<BuildingSign>().GetComponent<MeshRenderer>().material;
+                var avatar = Sprite.Create(new Texture2D(8, 8), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f));
+                dave.Viewer.UpdateAvatar(avatar);
+                Assert.Same(avatar.texture, sign.GetTexture("_BaseMap"));
+                dave.Viewer.UpdateAvatar(null);
+                Assert.Null(sign.mainTexture);
+            }
+        }
+
+        [Fact]
+        public void QuickClicksCountAsDoubleClicksAndDraggingMovesThePanels()
+        {
+            using (new Stage())
+            {
+                int doubles = 0;
+                RectTransform[] panels = null;
+                var target = Scene("Title", go =>
+                {
+                    var handler = go.AddComponent<DoubleClickHandler>();
+                    handler.OnDoubleClick = new UnityEvent();
+                    handler.OnDoubleClick.AddListener(() => doubles++);
+                    panels = new[] { (RectTransform)Child(go, "A", typeof(RectTransform)).transform, (RectTransform)new GameObject("B", typeof(RectTransform)).transform };
+                    Set(go.AddComponent<DragHandler>(), "toDrag", panels);
+                });
+                Engine.StepFrames(25);
+                Devices.Click(target);
+                Engine.StepFrames(15);
+                Devices.Click(target);
+                Assert.Equal(0, doubles);
+                Engine.Step();
+                Devices.Click(target);
+                Engine.Step();
+                Devices.Click(target);
+                Assert.Equal(2, doubles);
+
+                panels[1].position = new Vector3(300f, 200f, 0f);
+                Devices.SetMousePosition(new Vector3(100f, 100f, 0f));
+                Devices.Drag(target, new Vector2(30f, -10f));
+                Assert.Equal(new Vector3(330f, 190f, 0f), panels[1].position);
+                Assert.Equal(new Vector3(30f, -10f, 0f), panels[0].localPosition);
+            }
+        }
+    }
+}
