@@ -14,19 +14,19 @@ namespace Town
     internal static class ConsoleInput
     {
         private const string Help = @"commands:
-  press <key>          key down for one frame (press I: idle tour, press F: follow, press Space: rebuild streets)
-  hold <key>           key held until 'release <key>' (W A S D Q E, LeftShift; Mouse1 = right mouse button: look)
+  press <key>          key down for one frame: I idle tour, F follow, Space rebuild the streets, Mouse0 left click at the pointer
+  hold <key>           key held until 'release <key>': Mouse1 (right button: look), then W A S D fly, E up, Q/LeftShift down
   release <key>
-  click <name>         click an object by name, path end (List/PlayerButton) or label text (a player's name)
-  hover <name>         the pointer enters the object (and leaves the previous one)
-  set <name> <value>   a slider value (0..1), dropdown index or toggle (true/false) of the named control
-  mouse <x> <y>        pointer position in screen pixels (1920x1080, origin bottom left)
-  look <dx> <dy>       moves the pointer (the mouse axes; with Mouse1 held the camera turns)
+  look <dx> <dy>       move the pointer (the mouse axes; with Mouse1 held the camera turns 3 degrees per unit)
   scroll <delta>       mouse wheel (0.1 per notch)
+  mouse <x> <y>        pointer position in screen pixels (1920x1080, origin bottom left)
+  click <name>         click an object by name, path end (Subscribers/List/PlayerButton(Clone)) or label text (a player's name)
+  hover <name>         the pointer enters the object (and leaves the previous one)
+  set <name> <value>   slider value 0..1, dropdown index or toggle true/false of the named control (set MasterVolume 0.5)
   buttons              the clickable objects on screen
-  status               the characters, their activity and the camera (streets: the parts)
+  status               the characters, their activity and the camera (street scene: the parts)
   wait <seconds>       pause reading input (for piped scripts)
-  quit                 quit (also Ctrl+C)";
+  quit                 quit (also Ctrl+C in a terminal, or --seconds N)";
 
         private static Action status;
         private static GameObject hovered;
@@ -52,6 +52,7 @@ namespace Town
                     Thread.Sleep((int)(Float(words[1]) * 1000));
                     continue;
                 }
+                string typed = line;
                 Engine.MainThreadContext.Post(_ =>
                 {
                     try
@@ -60,7 +61,7 @@ namespace Town
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine("[input] " + line + ": " + e.Message);
+                        Console.WriteLine("[input] " + typed + ": " + e.Message);
                     }
                 }, null);
             }
@@ -88,7 +89,11 @@ namespace Town
                     break;
                 case "click":
                     var target = Find(rest);
-                    Console.WriteLine("[input] click " + ScreenPrinter.PathOf(target) + (Devices.Click(target) ? "" : ": nothing handles it"));
+                    Console.WriteLine("[input] click " + ScreenPrinter.PathOf(target));
+                    if (!Devices.Click(target))
+                    {
+                        Console.WriteLine("[input] nothing handles the click");
+                    }
                     break;
                 case "hover":
                     if (hovered != null)

@@ -51,8 +51,6 @@ namespace Town
 
             var clock = Stopwatch.StartNew();
             Engine.RunRealtime(() => clock.Elapsed.TotalSeconds < seconds);
-            // Unity writes the preferences when the application quits.
-            PlayerPrefs.Save();
             Console.WriteLine("[Town] quit");
             Console.Out.Flush();
             Environment.Exit(0);

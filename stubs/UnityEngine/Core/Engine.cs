@@ -290,6 +290,11 @@ namespace UnityEngine.StandIn
 
         private static GameObject prefabHolder;
 
+        internal static bool IsPrefabHolder(GameObject go)
+        {
+            return ReferenceEquals(go, prefabHolder);
+        }
+
         // ---------------------------------------------------------------- the frame
 
         private static void RunFrame(float dt)

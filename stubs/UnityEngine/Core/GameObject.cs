@@ -227,6 +227,19 @@ namespace UnityEngine
             return ComponentsInParent(type, false).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Like activeInHierarchy, but a template made by Engine.NewPrefab counts as active, as a prefab asset
+        /// answers component lookups in Unity.
+        /// </summary>
+        private bool ActiveForLookup
+        {
+            get
+            {
+                var parent = cachedTransform.parent;
+                return active && !isDestroyed && (parent == null || Engine.IsPrefabHolder(parent.gameObject) || parent.gameObject.ActiveForLookup);
+            }
+        }
+
         /// <summary>Depth-first, this object first; inactive objects are skipped unless asked for.</summary>
         private IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
         {
@@ -237,7 +250,7 @@ namespace UnityEngine
 
         private static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> result)
         {
-            if (go.isDestroyed || (!includeInactive && !go.activeInHierarchy))
+            if (go.isDestroyed || (!includeInactive && !go.ActiveForLookup))
             {
                 return;
             }

@@ -1,12 +1,10 @@
 // Stand-in for UnityEngine's Camera (Unity is not available here): a perspective camera that projects screen points into rays; nothing is drawn.
-using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        private static readonly List<Camera> Enabled = new List<Camera>();
-
         public float fieldOfView { get; set; } = 60f;
 
         public float nearClipPlane { get; set; } = 0.3f;
@@ -14,30 +12,15 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>
-        /// The first enabled camera tagged "MainCamera"; when none is tagged, the first enabled camera
-        /// (cameras count in the order they were enabled).
+        /// The first enabled camera tagged "MainCamera"; when none is tagged, the first enabled camera.
+        /// A camera is an engine component, so it counts from its creation, before any script's Awake.
         /// </summary>
         public static Camera main
         {
             get
             {
-                Camera first = null;
-                foreach (var camera in Enabled)
-                {
-                    if (camera == null || !camera.isActiveAndEnabled)
-                    {
-                        continue;
-                    }
-                    if (camera.CompareTag("MainCamera"))
-                    {
-                        return camera;
-                    }
-                    if (first == null)
-                    {
-                        first = camera;
-                    }
-                }
-                return first;
+                Camera[] cameras = Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+                return cameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault();
             }
         }
 
@@ -65,19 +48,6 @@ namespace UnityEngine
             var t = transform;
             Vector3 through = t.forward + t.right * (ndcX * tanHalf * w / h) + t.up * (ndcY * tanHalf);
             return new Ray(t.position + through * nearClipPlane, through);
-        }
-
-        private void OnEnable()
-        {
-            if (!Enabled.Exists(c => ReferenceEquals(c, this)))
-            {
-                Enabled.Add(this);
-            }
-        }
-
-        private void OnDisable()
-        {
-            Enabled.RemoveAll(c => ReferenceEquals(c, this));
         }
     }
 }
