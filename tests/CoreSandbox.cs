@@ -138,14 +138,28 @@ namespace SysaFen.Tests
             return go;
         }
 
+        /// <summary>Sets a serialized field (private ones of base classes too), as the scene file would.</summary>
         public static void SetField(object target, string field, object value)
         {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+            Field(target, field).SetValue(target, value);
         }
 
         public static T GetField<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            return (T)Field(target, field).GetValue(target);
+        }
+
+        private static FieldInfo Field(object target, string field)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return info;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         private static void SetStatic(Type type, string field, object value)

@@ -15,12 +15,6 @@ namespace Microsoft.Mixer
             get { return buttons.AsReadOnly(); }
         }
 
-        /// <summary>Ids of the scene's screen (mouse) controls.</summary>
-        public IList<string> MouseControls
-        {
-            get { return mouseControls.AsReadOnly(); }
-        }
-
         internal InteractiveScene(string sceneID)
         {
             SceneID = sceneID;

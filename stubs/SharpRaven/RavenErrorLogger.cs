@@ -11,7 +11,6 @@ namespace SharpRaven
 {
     public class RavenErrorLogger : MonoBehaviour
     {
-        private const int MaxKeptEvents = 1000;
 
         private static RavenErrorLogger instance;
 
@@ -30,7 +29,6 @@ namespace SharpRaven
         private TagEntry[] defaultTags = new TagEntry[0];
 
         private readonly Dictionary<string, string> tags = new Dictionary<string, string>();
-        private readonly List<string> sentEvents = new List<string>();
         private bool listening;
 
         /// <summary>The logger in the scene; one is created (on its own GameObject) when there is none.</summary>
@@ -68,12 +66,6 @@ namespace SharpRaven
             get { return new Dictionary<string, string>(tags); }
         }
 
-        /// <summary>The JSON of the events captured so far (the last 1000), oldest first.</summary>
-        public IList<string> SentEvents
-        {
-            get { lock (sentEvents) { return sentEvents.ToArray(); } }
-        }
-
         public void SetTag(string key, string value)
         {
             tags[key] = value;
@@ -105,21 +97,8 @@ namespace SharpRaven
                 payload["culprit"] = stackTrace;
             }
             var json = JsonConvert.SerializeObject(payload, jsonSettings);
-            lock (sentEvents)
-            {
-                sentEvents.Add(json);
-                if (sentEvents.Count > MaxKeptEvents)
-                {
-                    sentEvents.RemoveAt(0);
-                }
-            }
             Debug.Log($"[Raven] would send to {StoreUri()}: {json}");
             return json;
-        }
-
-        public string CaptureException(Exception exception, ErrorLevel level = ErrorLevel.error)
-        {
-            return CaptureMessage($"{exception.GetType().FullName}: {exception.Message}", level, exception.StackTrace);
         }
 
         private string StoreUri()

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SysaFen.Game.ViewerTown;
+using SysaFen.Tests;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -106,14 +107,14 @@ namespace Tests.Game
                 AddClip(manager, Sound.Character.Wave, second);
                 Engine.Step();
 
-                Assert.True(Logged(LogType.Warning, "SoundType Popup_Click declared multiple times!"));
+                Assert.True(CoreSandbox.Logged(LogType.Warning, "SoundType Popup_Click declared multiple times!"));
                 manager.Play(Sound.SFX.Popup_Click);
                 manager.Play(Sound.SFX.NewHighlight);
                 manager.Play(Sound.Character.Wave);
                 Assert.Equal(new[] { first, second }, ears.Heard.Select(h => h.clip));
 
                 Assert.Equal(0f, manager.GetVolume("Reverb"));
-                Assert.True(Logged(LogType.Warning, "Sound channel Reverb does not exist!"));
+                Assert.True(CoreSandbox.Logged(LogType.Warning, "Sound channel Reverb does not exist!"));
                 manager.SetVolume("Reverb", 0.5f);
                 Assert.False(mixer.GetFloat("Reverb", out _) || PlayerPrefs.HasKey("Reverb"));
                 Assert.Equal(0.1f, PlayerPrefs.GetFloat("SFXVolume"), 3);

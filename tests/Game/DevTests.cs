@@ -1,6 +1,7 @@
 using System.Linq;
 using SysaFen.Core;
 using SysaFen.Game.ViewerTown;
+using SysaFen.Tests;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -55,8 +56,8 @@ namespace Tests.Game
                 Near(Vector3.one * radius * 2f, cube.transform.localScale);
 
                 Devices.PressKey(KeyCode.I);
-                Assert.True(Engine.RunUntil(() => Logged(LogType.Log, "\"viewerCount\": 0"), 2f));
-                Assert.True(Logged(LogType.Warning, "Failed to fetch initial state viewers"));
+                Assert.True(Engine.RunUntil(() => CoreSandbox.Logged(LogType.Log, "\"viewerCount\": 0"), 2f));
+                Assert.True(CoreSandbox.Logged(LogType.Warning, "Failed to fetch initial state viewers"));
             }
         }
 
@@ -91,7 +92,7 @@ namespace Tests.Game
                 Engine.Step();
                 Assert.True(second == null);
                 Assert.Same(ceiling, CeilingCollider.Instance);
-                Assert.True(Logged(LogType.Warning, "More than one CeilingColliders in scene!"));
+                Assert.True(CoreSandbox.Logged(LogType.Warning, "More than one CeilingColliders in scene!"));
             }
         }
     }

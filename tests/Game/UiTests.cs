@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using SysaFen.Game.ViewerTown;
 using SysaFen.Game.ViewerTown.StreetGeneration;
 using SysaFen.Tests;
@@ -237,39 +236,20 @@ namespace Tests.Game
             return Child(parent, name, typeof(T)).GetComponent<T>();
         }
 
-        /// <summary>Sets a serialized field (private ones of base classes too), as the scene file would.</summary>
         public static T Set<T>(T target, string field, object value)
         {
-            Field(target, field).SetValue(target, value);
+            CoreSandbox.SetField(target, field, value);
             return target;
         }
 
         public static T Get<T>(object target, string field)
         {
-            return (T)Field(target, field).GetValue(target);
-        }
-
-        private static FieldInfo Field(object target, string field)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            return CoreSandbox.GetField<T>(target, field);
         }
 
         public static string Shown(object owner, string field)
         {
             return Get<TMP_Text>(owner, field).text;
-        }
-
-        public static bool Logged(LogType type, string part)
-        {
-            return Engine.LogMessages.Any(m => m.Key == type && m.Value.Contains(part));
         }
 
         public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)

@@ -86,12 +86,6 @@ namespace Microsoft.Mixer.StandIn
             Manager.DefineScene(sceneId, buttonIds, mouseControlIds);
         }
 
-        /// <summary>Runs the SDK's per-frame work once, as the MixerInteractive component's Update does.</summary>
-        public static void Tick()
-        {
-            Manager.DoWork();
-        }
-
         /// <summary>
         /// A GameObject holding the MixerInteractive component: what the SDK's prefab is. It must be
         /// active (Instantiate keeps the original's active state); while it lives it also ticks the SDK.

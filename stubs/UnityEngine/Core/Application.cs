@@ -28,11 +28,6 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath
-        {
-            get { return Environment.CurrentDirectory; }
-        }
-
         public static bool isEditor
         {
             get { return false; }

@@ -35,7 +35,6 @@ namespace UnityEngine.StandIn
         internal static int FrameCount;
         internal static long FixedStepCount;
         internal static bool InFixedStep;
-        internal static readonly Stopwatch RealClock = Stopwatch.StartNew();
         private static volatile bool quitRequested;
         private static bool inFrame;
 
@@ -73,12 +72,6 @@ namespace UnityEngine.StandIn
             {
                 Logs.Clear();
             }
-        }
-
-        /// <summary>True once Application.Quit was called (until Reset).</summary>
-        public static bool QuitRequested
-        {
-            get { return quitRequested; }
         }
 
         /// <summary>The thread running frames: awaits in async void handlers resume on it, during a frame.</summary>

@@ -40,10 +40,5 @@ namespace UnityEngine
             Engine.Coroutines.Stop(this, routine);
         }
 
-        public void StopAllCoroutines()
-        {
-            Engine.Coroutines.StopAll(this);
-        }
-
     }
 }

@@ -146,15 +146,6 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
-        {
-            if (IsNullOrDestroyed(obj))
-            {
-                return;
-            }
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             // There is a single scene here and no scene loading, so nothing is ever unloaded.

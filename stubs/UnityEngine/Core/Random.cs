@@ -8,14 +8,6 @@ namespace UnityEngine
         private static readonly object Gate = new object();
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            lock (Gate)
-            {
-                rng = new System.Random(seed);
-            }
-        }
-
         private static double Next()
         {
             lock (Gate)

@@ -26,11 +26,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static Scene GetActiveScene()
-        {
-            return active;
-        }
-
         /// <summary>No scenes exist here: logs the request and raises sceneLoaded.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {

@@ -26,10 +26,5 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
 
-        public static int frameCount
-        {
-            get { return Engine.FrameCount; }
-        }
-
     }
 }

@@ -125,20 +125,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount
-        {
-            get { return Children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= Children.Count)
-            {
-                throw new UnityException("Transform child out of bounds");
-            }
-            return Children[index];
-        }
-
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t.m_Parent)
@@ -174,12 +160,6 @@ namespace UnityEngine
         {
             get { return m_LocalScale; }
             set { m_LocalScale = value; }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         // ---- world values ----

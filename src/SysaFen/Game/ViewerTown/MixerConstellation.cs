@@ -42,12 +42,7 @@ namespace SysaFen.Game.ViewerTown
 
         private void Subscribe()
         {
-            var events = new JArray
-            {
-                "channel:" + channelId + ":followed",
-                "channel:" + channelId + ":subscribed",
-                "channel:" + channelId + ":resubscribed"
-            };
+            var events = new JArray { Channel("followed"), Channel("subscribed"), Channel("resubscribed") };
             var message = new JObject
             {
                 { "type", "method" },
@@ -83,14 +78,19 @@ namespace SysaFen.Game.ViewerTown
 
             string channel = (string)message["data"]["channel"];
             var payload = (JObject)message["data"]["payload"];
-            if (channel == "channel:" + channelId + ":followed")
+            if (channel == Channel("followed"))
             {
                 Post(() => OnFollower(payload));
             }
-            else if (channel == "channel:" + channelId + ":subscribed" || channel == "channel:" + channelId + ":resubscribed")
+            else if (channel == Channel("subscribed") || channel == Channel("resubscribed"))
             {
                 Post(() => OnSubscriber(payload));
             }
+        }
+
+        private string Channel(string eventName)
+        {
+            return "channel:" + channelId + ":" + eventName;
         }
 
         private void Post(Action action)

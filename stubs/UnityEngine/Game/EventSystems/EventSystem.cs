@@ -61,7 +61,6 @@ namespace UnityEngine.EventSystems
 
         public int clickCount { get; set; }
 
-        public int pointerId { get; set; } = -1;
     }
 
     public interface IEventSystemHandler

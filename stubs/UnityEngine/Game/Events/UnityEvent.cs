@@ -42,11 +42,6 @@ namespace UnityEngine.Events
             Listeners.RemoveAll(d => d.Equals(call));
         }
 
-        public void RemoveAllListeners()
-        {
-            Listeners.Clear();
-        }
-
         protected Delegate[] Snapshot()
         {
             return Listeners.ToArray();

@@ -81,19 +81,9 @@ namespace UnityEngine
             return GetKeyUp(KeyFromName(name));
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return GetKeyDown(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(KeyCode.Mouse0 + button);
         }
 
         public static float GetAxis(string axisName)

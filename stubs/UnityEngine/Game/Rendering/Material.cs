@@ -82,10 +82,5 @@ namespace UnityEngine
             offsets[name] = value;
         }
 
-        public Vector2 GetTextureOffset(string name)
-        {
-            Vector2 value;
-            return offsets.TryGetValue(name, out value) ? value : Vector2.zero;
-        }
     }
 }

@@ -11,16 +11,6 @@ namespace UnityEngine
         private Material shared;
         private Material instance;
 
-        public Material sharedMaterial
-        {
-            get { return shared; }
-            set
-            {
-                shared = value;
-                instance = null;
-            }
-        }
-
         public Material material
         {
             get
