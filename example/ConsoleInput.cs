@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using SysaFen.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,6 +26,7 @@ namespace Town
   set <name> <value>   slider value 0..1, dropdown index or toggle true/false of the named control (set MasterVolume 0.5)
   buttons              the clickable objects on screen
   status               the characters, their activity and the camera (street scene: the parts)
+  say <text>           the bot's chat message through the core (Twitch or Mixer mode)
   wait <seconds>       pause reading input (for piped scripts)
   quit                 quit (also Ctrl+C in a terminal, or --seconds N)";
 
@@ -80,6 +82,7 @@ namespace Town
                 case "look": Devices.MoveMouse(Float(args[0]), Float(args[1])); break;
                 case "scroll": Devices.Scroll(Float(args[0])); break;
                 case "status": status(); break;
+                case "say": Console.WriteLine("[input] say: " + (MelraVia.IsInitialized && MelraVia.StreamChat.SendChatMessage(rest) ? "sent" : "not sent")); break;
                 case "buttons":
                     foreach (var s in UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.isActiveAndEnabled))
                     {

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using SysaFen.Core;
+using UnityEngine;
+using Xunit;
+
+namespace SysaFen.Tests
+{
+    public class TwitchChatTests
+    {
+        [Fact]
+        public void ChatLogsInDeliversLinesOnUpdateAnswersPingAndSends()
+        {
+            using (var sandbox = new CoreSandbox())
+            using (var services = new StandInServices(sandbox, "twitch"))
+            {
+                sandbox.StartCore(CoreSandbox.Settings());
+                Assert.True(services.WaitFor("townbot joined #townstreamer"));
+                var chat = new List<string>();
+                var raw = new List<string>();
+                MelraVia.StreamChat.OnChatMessage += (nick, message) => chat.Add(nick + ": " + message);
+                MelraVia.StreamChat.RegisterRawMessageHandler(raw.Add);
+
+                services.Type("chat Alice hello town");
+                services.Type("ping");
+                Assert.True(StandInServices.Until(() => chat.Count == 1));
+                Assert.True(services.WaitFor("townbot: PONG :tmi.twitch.tv"));
+                Assert.True(MelraVia.StreamChat.SendChatMessage("welcome, Alice"));
+
+                Assert.Equal("Alice: hello town", chat[0]);
+                Assert.Contains(raw, line => line.Contains("PRIVMSG #townstreamer :hello town"));
+                Assert.True(services.WaitFor("townbot says in #townstreamer: welcome, Alice"));
+            }
+        }
+
+        [Fact]
+        public void AWrongTokenFailsTheLoginAndSendingIsRefused()
+        {
+            using (var sandbox = new CoreSandbox())
+            using (var services = new StandInServices(sandbox, "twitch"))
+            {
+                sandbox.WriteConfig("twitch.json", "{\"TwitchUserName\": \"townbot\", \"TwitchOAuthToken\": \"oauth:stale\", \"TwitchChannelName\": \"townstreamer\"}");
+                sandbox.StartCore(CoreSandbox.Settings());
+
+                Assert.True(StandInServices.Until(() => CoreSandbox.Logged(LogType.Warning, "[TwitchChat] twitch chat credentials are wrong")));
+                Assert.True(services.Has("townbot: login refused"));
+                Assert.False(MelraVia.StreamChat.SendChatMessage("hello"));
+            }
+        }
+    }
+}
