@@ -41,11 +41,11 @@ namespace SysaFen.Tests
                 Assert.Matches("^" + Stamp + "," + Stamp + ",0,0,2,3$", WaitForLines(sandbox, 2)[1]);
                 MelraVia.Analytics.SendRawAnalytic("HOUSE_BUILT", new JObject { { "street", 3 } });
 
-                Assert.True(Engine.RunUntil(() => CoreSandbox.Logged(LogType.Warning, "HOUSE_BUILT"), 10f));
-                var warnings = Engine.LogMessages.Where(m => m.Key == LogType.Warning && m.Value.StartsWith("[Analytics] failed to send analytic: 0")).ToArray();
-                Assert.Contains(warnings, m => m.Value.Contains("{\"event\":\"GAME_STARTED\",\"userid\":\"m9\",\"payload\":{\"game\":\"Town\""));
-                Assert.Contains(warnings, m => m.Value.Contains("\"playerCount\":2,\"totalInteractions\":3"));
-                Assert.Contains(warnings, m => m.Value.Contains("\"payload\":{\"street\":3}"));
+                string[] Warnings() => Engine.LogMessages.Where(m => m.Key == LogType.Warning && m.Value.StartsWith("[Analytics] failed to send analytic: 0")).Select(m => m.Value).ToArray();
+                Assert.True(Engine.RunUntil(() => Warnings().Length == 3, 10f));
+                Assert.Contains(Warnings(), m => m.Contains("{\"event\":\"GAME_STARTED\",\"userid\":\"m9\",\"payload\":{\"game\":\"Town\""));
+                Assert.Contains(Warnings(), m => m.Contains("\"playerCount\":2,\"totalInteractions\":3"));
+                Assert.Contains(Warnings(), m => m.Contains("\"payload\":{\"street\":3}"));
             }
         }
 
@@ -73,6 +73,26 @@ namespace SysaFen.Tests
 
                 Assert.EndsWith(",2,1", lines[1]);
                 Assert.EndsWith(",2,0", lines[3]);
+            }
+        }
+
+        [Fact]
+        public void GameStartEndAndRawEventsReachTheAnalyticsServiceWithTheViewerCounts()
+        {
+            using (var sandbox = new CoreSandbox())
+            using (var services = new StandInServices(sandbox, "twitch"))
+            {
+                sandbox.StartCore(CoreSandbox.Settings("2.0"));
+                const string Game = "{\"game\":\"Town\",\"game_version\":\"2.0\",\"core_version\":\"1.5.1\",";
+
+                MelraVia.GamePhaseManager.StartGame();
+                Assert.True(services.WaitFor("[Analytics] GAME_STARTED from t20000000: " + Game + "\"viewers\":12}"));
+                MelraVia.GamePhaseManager.EndGame();
+                MelraVia.Analytics.SendRawAnalytic("HOUSE_BUILT", new JObject { { "street", 3 } });
+
+                Assert.True(services.WaitFor("[Analytics] GAME_ENDED from t20000000: " + Game + "\"viewersAtStart\":12,\"viewersAtEnd\":12,"));
+                Assert.True(services.WaitFor("[Analytics] HOUSE_BUILT from t20000000: {\"street\":3}"));
+                Assert.False(CoreSandbox.Logged(LogType.Warning, "[Analytics]"));
             }
         }
     }

@@ -23,7 +23,9 @@ namespace Tests.Game
     /// community state). StreamingAssets/Logdata holds the shipped init files of channel 10000001 and the given log.
     /// Districts are 20 units wide (prefab scale 20) with plotsPerDistrict plots; every character prefab part the
     /// scripts read is there. cameraAndPanels adds the camera rig, the highlight and the viewer panel. Objects wake when
-    /// built; Start() steps until the game is initialized (add scene parts of your own before it).
+    /// built; Start() steps until the game is initialized (add scene parts of your own before it). With a platform
+    /// ("twitch" or "mixer") the stand-in services run and the core starts first, as the host does for such a main.json;
+    /// configure may change the sample config before.
     /// </summary>
     internal sealed class TownScene : IDisposable
     {
@@ -42,6 +44,7 @@ namespace Tests.Game
         public AudioManager Audio { get; private set; }
         public Camera MainCamera { get; private set; }
         public CharacterManager CharacterPrefab { get; private set; }
+        public StandInServices Services { get; }
 
         public HighlightCamera Highlight { get; private set; }
         public Camera HighlightCam { get; private set; }
@@ -50,7 +53,7 @@ namespace Tests.Game
         public CameraMovementManager CameraManager { get; private set; }
         public ViewerPanel ViewerPanel { get; private set; }
 
-        public TownScene(string logLines = "", int plotsPerDistrict = 4, bool cameraAndPanels = false)
+        public TownScene(string logLines = "", int plotsPerDistrict = 4, bool cameraAndPanels = false, string platform = null, Action<CoreSandbox> configure = null)
         {
             Sandbox = new CoreSandbox();
             PlayerPrefs.Reload();
@@ -63,6 +66,12 @@ namespace Tests.Game
             }
             File.WriteAllText(Path.Combine(logdata, Channel + "-log.log"), logLines);
             Sandbox.WriteConfig("mixer.json", "{\"MixerUserId\": \"" + Channel + "\", \"MixerUserName\": \"Streamer\"}");
+            if (platform != null)
+            {
+                Services = new StandInServices(Sandbox, platform);
+                configure?.Invoke(Sandbox);
+                Sandbox.StartCore(CoreSandbox.Settings());
+            }
             if (cameraAndPanels)
             {
                 BuildCameraAndPanels();
@@ -79,7 +88,20 @@ namespace Tests.Game
         /// <summary>Steps until Game raised Initialized (the streamer fetch fails on the closed port and falls back).</summary>
         public void Start()
         {
-            Assert.True(Engine.RunUntil(() => Game.IsInitialized, 10f), "the town did not initialize");
+            Assert.True(Services != null ? StandInServices.Until(() => Game.IsInitialized) : Engine.RunUntil(() => Game.IsInitialized, 10f), "the town did not initialize");
+        }
+
+        /// <summary>Start on a stand-in platform: the streamer, the fixture's subscribers and moderators (with characters) and counts.</summary>
+        public void StartFromFixture()
+        {
+            Start();
+            var status = Game.StreamStatus;
+            Assert.True(status.Viewers["20000000"].IsStreamer);
+            Assert.Equal("TownStreamer", status.Viewers["20000000"].Nickname);
+            Assert.Equal(new[] { "20000000", "20000001", "20000002", "20000003", "20000004" }, status.Viewers.Keys.OrderBy(k => k));
+            Assert.Equal((12, 3, 3), (GameStatistics.ViewerCount, GameStatistics.FollowerCount, GameStatistics.SubscriberCount));
+            Assert.True(Viewer("Dave").IsModerator && Viewer("Dave").IsSubscriber);
+            Assert.Equal(new[] { "Alice", "Bob", "Carla", "Dave" }, Society.Players.Select(v => v.Nickname).OrderBy(n => n));
         }
 
         private void Build(int plotsPerDistrict)
@@ -277,6 +299,7 @@ namespace Tests.Game
         public void Dispose()
         {
             Sandbox.Dispose();
+            Services?.Dispose();
             ClearGameStatics();
             PlayerPrefs.Reload();
         }

@@ -76,9 +76,8 @@ namespace SysaFen.Core.StreamChatUtil {
                     engineHelper.Log($"[MixerChat] Retrying....");
                 }
             }
-            // A cancelled loop also reaches here, and attempt then counts one past the last real
-            // try.
-            engineHelper.Log($"[MixerChat] Failed to connect to chat after {attempt} attempts");
+            // A cancelled loop also reaches here. The loop check counts one past the last real try.
+            engineHelper.Log($"[MixerChat] Failed to connect to chat after {attempt - 1} attempts");
             return false;
         }
 
