@@ -30,7 +30,7 @@ namespace StreamServices
         public static Reply Handle(Request request, string route)
         {
             string[] parts = route.Split('/');
-            if (parts[0] == "users" && route == "users/search")
+            if (route == "users/search")
             {
                 string query = request.Query["query"] ?? string.Empty;
                 var found = Fixture.Users()
@@ -138,10 +138,8 @@ namespace StreamServices
     /// error reply and the socket is closed), typed chat lines as ChatMessage events to authenticated clients,
     /// and the bot's msg method shown.
     /// </summary>
-    public class MixerChatService : WebSocketBehavior
+    public class MixerChatService : ServiceSocket<MixerChatService>
     {
-        private static readonly List<MixerChatService> clients = new List<MixerChatService>();
-
         private string userName;
 
         protected override void OnMessage(MessageEventArgs e)
@@ -162,10 +160,7 @@ namespace StreamServices
                         return;
                     }
                     userName = user.name;
-                    lock (clients)
-                    {
-                        clients.Add(this);
-                    }
+                    Join();
                     reply["data"] = new JObject { { "authenticated", true }, { "roles", new JArray(MixerRest.Roles(user)) } };
                     Console.WriteLine($"[MixerChatService] {userName} joined the chat of channel {Fixture.Stream.id}");
                     break;
@@ -178,14 +173,6 @@ namespace StreamServices
                     break;
             }
             Send(reply.ToString(Formatting.None));
-        }
-
-        protected override void OnClose(CloseEventArgs e)
-        {
-            lock (clients)
-            {
-                clients.Remove(this);
-            }
         }
 
         /// <summary>A typed line in Mixer's message parts: @names are tags, :) :( :D emoticons, the rest text.</summary>
@@ -225,16 +212,8 @@ namespace StreamServices
                     }
                 },
             };
-            List<MixerChatService> receivers;
-            lock (clients)
-            {
-                receivers = clients.ToList();
-            }
-            foreach (var client in receivers)
-            {
-                client.Send(chatMessage.ToString(Formatting.None));
-            }
-            Console.WriteLine($"[MixerChatService] to {receivers.Count} client(s): {chatMessage.ToString(Formatting.None)}");
+            int count = SendAll(chatMessage.ToString(Formatting.None));
+            Console.WriteLine($"[MixerChatService] to {count} client(s): {chatMessage.ToString(Formatting.None)}");
         }
     }
 
@@ -242,27 +221,14 @@ namespace StreamServices
     /// Constellation: says hello on open, answers livesubscribe and sends each client the live events of the
     /// channels it subscribed to (channel:&lt;id&gt;:followed, :subscribed, :resubscribed).
     /// </summary>
-    public class Constellation : WebSocketBehavior
+    public class Constellation : ServiceSocket<Constellation>
     {
-        private static readonly List<Constellation> clients = new List<Constellation>();
-
         private readonly HashSet<string> subscribed = new HashSet<string>();
 
         protected override void OnOpen()
         {
-            lock (clients)
-            {
-                clients.Add(this);
-            }
+            Join();
             Send(new JObject { { "type", "event" }, { "event", "hello" }, { "data", new JObject { { "authenticated", false } } } }.ToString(Formatting.None));
-        }
-
-        protected override void OnClose(CloseEventArgs e)
-        {
-            lock (clients)
-            {
-                clients.Remove(this);
-            }
         }
 
         protected override void OnMessage(MessageEventArgs e)
@@ -298,22 +264,14 @@ namespace StreamServices
                 payload["totalMonths"] = totalMonths.Value;
             }
             var live = new JObject { { "type", "event" }, { "event", "live" }, { "data", new JObject { { "channel", channel }, { "payload", payload } } } };
-            List<Constellation> receivers;
-            lock (clients)
+            int count = SendAll(live.ToString(Formatting.None), c =>
             {
-                receivers = clients.Where(c =>
+                lock (c.subscribed)
                 {
-                    lock (c.subscribed)
-                    {
-                        return c.subscribed.Contains(channel);
-                    }
-                }).ToList();
-            }
-            foreach (var client in receivers)
-            {
-                client.Send(live.ToString(Formatting.None));
-            }
-            Console.WriteLine($"[Constellation] to {receivers.Count} client(s): {live.ToString(Formatting.None)}");
+                    return c.subscribed.Contains(channel);
+                }
+            });
+            Console.WriteLine($"[Constellation] to {count} client(s): {live.ToString(Formatting.None)}");
         }
     }
 }

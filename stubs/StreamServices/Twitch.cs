@@ -94,10 +94,8 @@ namespace StreamServices
     /// gets the failed-login notice and the socket is closed. Clients that joined the owner's channel get the
     /// typed chat lines and notices; what they send there (the bot's PRIVMSG) is shown.
     /// </summary>
-    public class TwitchIrc : WebSocketBehavior
+    public class TwitchIrc : ServiceSocket<TwitchIrc>
     {
-        private static readonly List<TwitchIrc> joined = new List<TwitchIrc>();
-
         private bool authorized;
         private string nick;
 
@@ -131,10 +129,7 @@ namespace StreamServices
                     case "JOIN":
                         if (authorized && argument.ToLowerInvariant() == ChannelName)
                         {
-                            lock (joined)
-                            {
-                                joined.Add(this);
-                            }
+                            Join();
                             Send($":{nick}!{nick}@{nick}.tmi.twitch.tv JOIN {ChannelName}\r\n");
                             Console.WriteLine($"[TwitchIrc] {nick} joined {ChannelName}");
                         }
@@ -149,26 +144,10 @@ namespace StreamServices
             }
         }
 
-        protected override void OnClose(CloseEventArgs e)
-        {
-            lock (joined)
-            {
-                joined.Remove(this);
-            }
-        }
-
         private static void Broadcast(string line)
         {
-            List<TwitchIrc> clients;
-            lock (joined)
-            {
-                clients = joined.ToList();
-            }
-            foreach (var client in clients)
-            {
-                client.Send(line + "\r\n");
-            }
-            Console.WriteLine($"[TwitchIrc] to {clients.Count} client(s): {line}");
+            int count = SendAll(line + "\r\n");
+            Console.WriteLine($"[TwitchIrc] to {count} client(s): {line}");
         }
 
         private static string Tags(Fixture.Viewer user, params string[] more)
@@ -222,9 +201,8 @@ namespace StreamServices
     /// The interactive relay: a websocket opened with the fixture's token as bearer. It keeps the scenes the
     /// game creates and the one assigned to everyone; a typed control of that scene goes to the game as onCommand.
     /// </summary>
-    public class TwitchRelay : WebSocketBehavior
+    public class TwitchRelay : ServiceSocket<TwitchRelay>
     {
-        private static readonly List<TwitchRelay> games = new List<TwitchRelay>();
         private static readonly Dictionary<string, JArray> scenes = new Dictionary<string, JArray>();
         private static string assigned;
 
@@ -236,19 +214,8 @@ namespace StreamServices
                 Context.WebSocket.Close(CloseStatusCode.PolicyViolation, "unauthorized");
                 return;
             }
-            lock (games)
-            {
-                games.Add(this);
-            }
+            Join();
             Console.WriteLine("[TwitchRelay] game connected");
-        }
-
-        protected override void OnClose(CloseEventArgs e)
-        {
-            lock (games)
-            {
-                games.Remove(this);
-            }
         }
 
         protected override void OnMessage(MessageEventArgs e)
@@ -303,16 +270,8 @@ namespace StreamServices
                 { "method", "onCommand" },
                 { "params", new JObject { { "userId", user.id.ToString() }, { "userName", user.name }, { "control", control } } },
             };
-            List<TwitchRelay> clients;
-            lock (games)
-            {
-                clients = games.ToList();
-            }
-            foreach (var client in clients)
-            {
-                client.Send(command.ToString(Formatting.None));
-            }
-            Console.WriteLine($"[TwitchRelay] to {clients.Count} game(s): {command.ToString(Formatting.None)}");
+            int count = SendAll(command.ToString(Formatting.None));
+            Console.WriteLine($"[TwitchRelay] to {count} game(s): {command.ToString(Formatting.None)}");
         }
     }
 }
