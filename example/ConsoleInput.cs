@@ -23,9 +23,10 @@ namespace Town
   mouse <x> <y>        pointer position in screen pixels (1920x1080, origin bottom left)
   click <name>         click an object by name, path end (Subscribers/List/PlayerButton(Clone)) or label text (a player's name)
   hover <name>         the pointer enters the object (and leaves the previous one)
+  drag <name> <dx> <dy>  drag the object from the pointer by dx, dy pixels (drag Info 40 -20 moves the viewer panel)
   set <name> <value>   slider value 0..1, dropdown index or toggle true/false of the named control (set MasterVolume 0.5)
   buttons              the clickable objects on screen
-  status               the characters, their activity and the camera (street scene: the parts)
+  status               the characters, their activity, the camera, the lit selection and the panels that drag (street scene: the parts)
   say <text>           the bot's chat message through the core (Twitch or Mixer mode)
   wait <seconds>       pause reading input (for piped scripts)
   quit                 quit (also Ctrl+C in a terminal, or --seconds N)";
@@ -105,6 +106,9 @@ namespace Town
                     }
                     hovered = Find(rest);
                     Devices.PointerEnter(hovered);
+                    break;
+                case "drag":
+                    Devices.Drag(Find(string.Join(" ", args.Take(args.Length - 2))), new Vector2(Float(args[args.Length - 2]), Float(args[args.Length - 1])));
                     break;
                 case "set":
                     Set(Find(string.Join(" ", args.Take(args.Length - 1))), args[args.Length - 1]);

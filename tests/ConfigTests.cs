@@ -15,6 +15,7 @@ namespace SysaFen.Tests
                 sandbox.WriteConfig("main.json", "{\"Platform\": \"TWITCH\", \"AudioSettings\": {\"masterVolume\": 30}, \"HasAnalyticsAgreed\": true}");
                 sandbox.WriteConfig("twitch.json", "{\"TwitchUserId\": \"7\", \"TwitchUserName\": \"host\", \"TwitchOAuthToken\": \"oauth:abc\", \"TwitchChannelName\": \"town\"}");
                 sandbox.WriteConfig("mixer.json", "{\"MixerUserId\": \"9\", \"MixerChannelId\": \"55\", \"MixerOAuthToken\": \"tok\"}");
+                sandbox.WriteConfig("ads.json", "{\"assets\": {\"banner\": \"http://ads/banner.png\"}}");
                 var registry = ConfigRegistry.Instance;
 
                 var main = registry.GetConfig<MainConfig>();
@@ -37,6 +38,10 @@ namespace SysaFen.Tests
                 twitch.SaveToFile();
                 mixer.UserName = "streamer";
                 mixer.SaveToFile();
+                var ads = registry.GetConfig<AdsConfig>();
+                Assert.Equal("http://ads/banner.png", ads.Assets["banner"]);
+                ads.Assets["corner"] = "http://ads/corner.png";
+                ads.SaveToFile();
                 CoreSandbox.ForgetConfigs();
 
                 main = registry.GetConfig<MainConfig>();
@@ -49,6 +54,9 @@ namespace SysaFen.Tests
                 Assert.Equal("abc", twitch.OAuthToken);
                 Assert.Equal("streamer", registry.GetConfig<MixerConfig>().UserName);
                 Assert.Equal("9", registry.GetConfig<MixerConfig>().UserId);
+                ads = registry.GetConfig<AdsConfig>();
+                Assert.Equal(2, ads.Assets.Count);
+                Assert.Equal("http://ads/corner.png", ads.Assets["corner"]);
             }
         }
 

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -17,46 +15,19 @@ namespace SysaFen.Tests
     /// platform ("twitch" or "mixer") copied into the sandbox. Lines typed on its console go through Type; the lines
     /// it prints are kept.
     /// </summary>
-    internal sealed class StandInServices : IDisposable
+    internal sealed class StandInServices : ConsoleProcess
     {
-        private static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "StreamServices"));
-
-        private readonly Process process;
-        private readonly List<string> lines = new List<string>();
+        private static readonly string Folder = RepoFolder("stubs", "StreamServices");
 
         public string Url { get; }
 
-        public StandInServices(CoreSandbox sandbox, string platform)
+        public StandInServices(CoreSandbox sandbox, string platform) : this(sandbox, platform, FreePort())
         {
-            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-            string exe = Path.Combine(Folder, "bin", configuration, "net48", "StreamServices.exe");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port;
+        }
 
-            process = new Process
-            {
-                StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" --port {port}")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                },
-            };
-            process.OutputDataReceived += (sender, e) =>
-            {
-                if (e.Data != null)
-                {
-                    lock (lines)
-                    {
-                        lines.Add(e.Data);
-                    }
-                }
-            };
-            process.Start();
-            process.BeginOutputReadLine();
+        private StandInServices(CoreSandbox sandbox, string platform, int port) : base(Folder, "StreamServices", "--port " + port)
+        {
+            Url = "http://127.0.0.1:" + port;
             Assert.True(Until(() => Has("STANDIN_ROUTES=")), "stand-in services did not start");
             Environment.SetEnvironmentVariable("STANDIN_ROUTES", Line("STANDIN_ROUTES=").Split(new[] { "STANDIN_ROUTES=" }, 2, StringSplitOptions.None)[1]);
             foreach (var file in Directory.GetFiles(Path.Combine(Folder, platform, "config")))
@@ -65,31 +36,13 @@ namespace SysaFen.Tests
             }
         }
 
-        /// <summary>A line typed on the stand-in's console (see its help: chat, sub, follow, control, ...).</summary>
-        public void Type(string line)
+        private static int FreePort()
         {
-            process.StandardInput.WriteLine(line);
-            process.StandardInput.Flush();
-        }
-
-        public bool Has(string part)
-        {
-            return Line(part) != null;
-        }
-
-        /// <summary>The first printed line that contains part, or null.</summary>
-        public string Line(string part)
-        {
-            lock (lines)
-            {
-                return lines.FirstOrDefault(l => l.Contains(part));
-            }
-        }
-
-        /// <summary>Steps frames until the stand-in printed a line with part (10 s of real time at most).</summary>
-        public bool WaitFor(string part)
-        {
-            return Until(() => Has(part));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>
@@ -109,22 +62,6 @@ namespace SysaFen.Tests
                 Engine.Step(0.02f);
             }
             return true;
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                Type("quit");
-                if (!process.WaitForExit(3000))
-                {
-                    process.Kill();
-                }
-            }
-            catch (Exception e) when (e is InvalidOperationException || e is IOException)
-            {
-            }
-            process.Dispose();
         }
     }
 }

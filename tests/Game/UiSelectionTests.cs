@@ -1,4 +1,7 @@
+using System.IO;
+using System.Linq;
 using SysaFen.Game.ViewerTown;
+using SysaFen.Tests;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.StandIn;
@@ -55,6 +58,37 @@ namespace Tests.Game
                 Assert.Same(avatar.texture, sign.GetTexture("_BaseMap"));
                 dave.Viewer.UpdateAvatar(null);
                 Assert.Null(sign.mainTexture);
+            }
+        }
+
+        /// <summary>G13 in the running town (Town.exe on the local stream), through the scene's pointer wiring and its console.</summary>
+        [Fact]
+        public void TheTownsPointersSelectDragPanelsAndFollowAViewerOnADoubleClick()
+        {
+            using (var sandbox = new CoreSandbox())
+            {
+                foreach (var file in Directory.GetFiles(ConsoleProcess.RepoFolder("StreamingAssets", "Logdata")))
+                {
+                    Directory.CreateDirectory(Path.Combine(sandbox.Dir, "StreamingAssets", "Logdata"));
+                    File.Copy(file, Path.Combine(sandbox.Dir, "StreamingAssets", "Logdata", Path.GetFileName(file)));
+                }
+                using (var town = new ConsoleProcess(ConsoleProcess.RepoFolder("example"), "Town", "", sandbox.Dir))
+                {
+                    Assert.True(town.WaitFor("[Game] Initialized", 60));
+                    town.Type("click Alice\nhover Bob\nstatus");
+                    Assert.True(town.WaitFor("[status] lit: "));
+                    var lit = town.Line("[status] lit: ").Substring("[status] lit: ".Length).Split(new[] { ", " }, System.StringSplitOptions.None);
+                    Assert.Equal(new[] { "Town/Characters/Alice selected", "Town/Characters/Bob hovered" }, lit.Where(l => l.Contains("Characters/")));
+                    Assert.Equal(new[] { "selected", "hovered" }, lit.Where(l => l.Contains("/Plot")).Select(l => l.Split(' ')[1]));
+                    string bobsHouse = lit.Single(l => l.Contains("/Plot") && l.EndsWith(" hovered")).Split(' ')[0];
+
+                    town.Type($"click {bobsHouse}\nclick CityHallButton\nclick Subscribers/List/PlayerButton(Clone)\nclick Subscribers/List/PlayerButton(Clone)\ndrag Info 40 -20\nstatus");
+                    Assert.True(town.WaitFor("[status] panel Info"));
+                    Assert.Equal($"[status] lit: Town/Characters/Bob selected, {bobsHouse} selected", town.Line("[status] lit: "));
+                    Assert.Equal("[status] panel Info at (40.00, -20.00, 0.00)", town.Line("[status] panel Info"));
+                    Assert.True(town.Has("[screen] Canvas/ViewerPanel/Info/Title: Alice"));
+                    Assert.Contains("following True", town.Line("[status] camera"));
+                }
             }
         }
 

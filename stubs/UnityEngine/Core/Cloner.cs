@@ -13,7 +13,8 @@ namespace UnityEngine
     /// <summary>
     /// Clones like Unity: a GameObject (or a component's GameObject) with its children and components. Component fields are
     /// copied field by field (private and base-class ones too); [Serializable] classes and lists/arrays are deep-copied; references
-    /// to objects inside the cloned hierarchy point to their clones, others stay. Delegates, [NonSerialized] fields and other
+    /// to objects inside the cloned hierarchy point to their clones, others stay, as do the objects that serialized delegates
+    /// (persistent calls) are bound to. Delegate fields, [NonSerialized] fields and other
     /// non-serializable objects (dictionaries, tasks, ...) that the new instance's constructor already set keep that fresh value.
     /// </summary>
     internal static class Cloner
@@ -211,9 +212,12 @@ namespace UnityEngine
                 object mapped;
                 return map.TryGetValue(unityObject, out mapped) ? mapped : value;
             }
-            if (value is Delegate)
+            var call = value as Delegate;
+            if (call != null)
             {
-                return value;
+                // A persistent call bound to an object inside the hierarchy is bound to its clone.
+                object target;
+                return call.Target is Object && map.TryGetValue(call.Target, out target) ? Delegate.CreateDelegate(call.GetType(), target, call.Method) : value;
             }
             object done;
             if (!type.IsValueType && map.TryGetValue(value, out done))

@@ -68,6 +68,18 @@ namespace SysaFen.Core.Config
 
         public void SaveToFile()
         {
+            string fileName = $@".\config\{FILE_NAME}";
+            JObject o = new JObject {
+                    { "assets", JObject.FromObject(Assets) },
+                };
+
+            using (StreamWriter sr = new StreamWriter(fileName))
+            using (JsonTextWriter writer = new JsonTextWriter(sr))
+            {
+                writer.Formatting = Formatting.Indented;
+
+                o.WriteTo(writer);
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Events' UnityEvent (Unity is not available here): runtime listeners called in order on Invoke.
+// Stand-in for UnityEngine.Events' UnityEvent (Unity is not available here): persistent calls, then runtime listeners, called in order on Invoke.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -10,12 +11,15 @@ namespace UnityEngine.Events
 
     /// <summary>
     /// Keeps the runtime listeners. Like Unity, Instantiate does not carry runtime listeners over to
-    /// the clone: the list is not serialized and is created afresh on first use.
+    /// the clone: the list is not serialized and is created afresh on first use. The persistent
+    /// calls (the scene's wiring, UnityEditor.Events.UnityEventTools) are serialized: the clone gets
+    /// them, bound to its own copy where they were bound to an object inside the cloned hierarchy.
     /// </summary>
     [Serializable]
     public abstract class UnityEventBase
     {
         [NonSerialized] private List<Delegate> listeners;
+        [SerializeField] private List<Delegate> persistentCalls = new List<Delegate>();
 
         private List<Delegate> Listeners
         {
@@ -37,6 +41,11 @@ namespace UnityEngine.Events
             }
         }
 
+        internal void AddPersistentCall(Delegate call)
+        {
+            persistentCalls.Add(call);
+        }
+
         protected void RemoveDelegate(Delegate call)
         {
             Listeners.RemoveAll(d => d.Equals(call));
@@ -44,7 +53,7 @@ namespace UnityEngine.Events
 
         protected Delegate[] Snapshot()
         {
-            return Listeners.ToArray();
+            return persistentCalls.Concat(Listeners).ToArray();
         }
     }
 
