@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Xunit;
+using System.Threading;
+using UnityEngine.StandIn;
 
 namespace SysaFen.Tests
 {
@@ -74,7 +75,26 @@ namespace SysaFen.Tests
         /// <summary>Steps frames until the program printed a line with part (realSeconds of real time at most).</summary>
         public bool WaitFor(string part, double realSeconds = 10)
         {
-            return StandInServices.Until(() => Has(part), realSeconds);
+            return Until(() => Has(part), realSeconds);
+        }
+
+        /// <summary>
+        /// Steps frames (0.02 s each) until the condition holds, for at most the given real seconds: sockets and
+        /// the other process answer in real time.
+        /// </summary>
+        public static bool Until(Func<bool> condition, double realSeconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > realSeconds)
+                {
+                    return false;
+                }
+                Thread.Sleep(2);
+                Engine.Step(0.02f);
+            }
+            return true;
         }
 
         public void Dispose()

@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace SysaFen.Tests
@@ -43,25 +40,6 @@ namespace SysaFen.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
-        }
-
-        /// <summary>
-        /// Steps frames (0.02 s each) until the condition holds, for at most the given real seconds: sockets and
-        /// the other process answer in real time.
-        /// </summary>
-        public static bool Until(Func<bool> condition, double realSeconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds > realSeconds)
-                {
-                    return false;
-                }
-                Thread.Sleep(2);
-                Engine.Step(0.02f);
-            }
-            return true;
         }
     }
 }

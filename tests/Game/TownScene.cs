@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SysaFen.Core.Unity;
 using SysaFen.Game.ViewerTown;
@@ -62,7 +61,7 @@ namespace Tests.Game
             Directory.CreateDirectory(logdata);
             foreach (string file in new[] { "-init-users.json", "-init-stream.json" })
             {
-                File.Copy(Path.Combine(RepoLogdata(), Channel + file), Path.Combine(logdata, Channel + file));
+                File.Copy(Path.Combine(ConsoleProcess.RepoFolder("StreamingAssets", "Logdata"), Channel + file), Path.Combine(logdata, Channel + file));
             }
             File.WriteAllText(Path.Combine(logdata, Channel + "-log.log"), logLines);
             Sandbox.WriteConfig("mixer.json", "{\"MixerUserId\": \"" + Channel + "\", \"MixerUserName\": \"Streamer\"}");
@@ -314,18 +313,6 @@ namespace Tests.Game
             GameStatistics.UpdateViewerCount(0);
             GameStatistics.UpdateFollowerCount(0);
             GameStatistics.UpdateSubscriberCount(0);
-        }
-
-        /// <summary>The repo's StreamingAssets/Logdata: above the test assembly, else beside this source file's repo.</summary>
-        private static string RepoLogdata([CallerFilePath] string sourceFile = "")
-        {
-            var dir = new DirectoryInfo(Path.GetDirectoryName(typeof(TownScene).Assembly.Location));
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "StreamingAssets", "Logdata")))
-            {
-                dir = dir.Parent;
-            }
-            string root = dir != null ? dir.FullName : Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..");
-            return Path.Combine(root, "StreamingAssets", "Logdata");
         }
     }
 }

@@ -67,10 +67,10 @@ namespace Tests.Game
         {
             using (var sandbox = new CoreSandbox())
             {
+                string logdata = Directory.CreateDirectory(Path.Combine(sandbox.Dir, "StreamingAssets", "Logdata")).FullName;
                 foreach (var file in Directory.GetFiles(ConsoleProcess.RepoFolder("StreamingAssets", "Logdata")))
                 {
-                    Directory.CreateDirectory(Path.Combine(sandbox.Dir, "StreamingAssets", "Logdata"));
-                    File.Copy(file, Path.Combine(sandbox.Dir, "StreamingAssets", "Logdata", Path.GetFileName(file)));
+                    File.Copy(file, Path.Combine(logdata, Path.GetFileName(file)));
                 }
                 using (var town = new ConsoleProcess(ConsoleProcess.RepoFolder("example"), "Town", "", sandbox.Dir))
                 {
