@@ -32,6 +32,10 @@ namespace SysaFen.Tests
                 Assert.Contains("\"whisper\":true", raw[0]);
                 Assert.Contains("\"type\":\"tag\",\"data\":\"@Bob\"", raw[1]);
                 Assert.True(services.WaitFor("[MixerChatService] TownStreamer says: welcome, Alice"));
+
+                services.Dispose();
+                Assert.True(StandInServices.Until(() => CoreSandbox.Logged(LogType.Log, "[MixerChat] OnClose")));
+                Assert.False(MelraVia.StreamChat.SendChatMessage("anyone there?"));
             }
         }
 

@@ -72,6 +72,9 @@ namespace SysaFen.Tests
                 players.Reset();
                 Assert.Empty(players.GetCurrentPlayers());
                 await Assert.ThrowsAsync<StalePlayerException>(() => player.GetUserInfo());
+                Assert.False(player.GetUserInfo((p, i) => { }));
+                Assert.False(player.GetAvatarRaw((p, a) => { }));
+                Assert.False(player.GetRoles((p, r) => { }));
                 CoreSandbox.Press(anna, "w");
                 Assert.Equal(2, announced);
                 Assert.NotSame(player, players.GetCurrentPlayers().Single());

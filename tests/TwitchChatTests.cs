@@ -21,12 +21,12 @@ namespace SysaFen.Tests
                 MelraVia.StreamChat.RegisterRawMessageHandler(raw.Add);
 
                 services.Type("chat Alice hello town");
-                services.Type("ping");
-                Assert.True(StandInServices.Until(() => chat.Count == 1));
+                services.Type("batch chat Bob hi :) there; ping; chat Carla two");
+                Assert.True(StandInServices.Until(() => chat.Count == 3));
                 Assert.True(services.WaitFor("townbot: PONG :tmi.twitch.tv"));
                 Assert.True(MelraVia.StreamChat.SendChatMessage("welcome, Alice"));
 
-                Assert.Equal("Alice: hello town", chat[0]);
+                Assert.Equal(new[] { "Alice: hello town", "Bob: hi :) there", "Carla: two" }, chat);
                 Assert.Contains(raw, line => line.Contains("PRIVMSG #townstreamer :hello town"));
                 Assert.True(services.WaitFor("townbot says in #townstreamer: welcome, Alice"));
             }
@@ -44,6 +44,19 @@ namespace SysaFen.Tests
                 Assert.True(StandInServices.Until(() => CoreSandbox.Logged(LogType.Warning, "[TwitchChat] twitch chat credentials are wrong")));
                 Assert.True(services.Has("townbot: login refused"));
                 Assert.False(MelraVia.StreamChat.SendChatMessage("hello"));
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableChatAndRelayStillLetTheCoreStart()
+        {
+            using (var sandbox = new CoreSandbox())
+            {
+                sandbox.WriteConfig("main.json", "{\"Platform\": \"twitch\"}");
+                sandbox.StartCore(CoreSandbox.Settings(interactive: true));
+
+                Assert.False(MelraVia.StreamChat.SendChatMessage("hello"));
+                Assert.True(CoreSandbox.Logged(LogType.Warning, "[TwitchChat] Attempting to send message while not connected."));
             }
         }
     }

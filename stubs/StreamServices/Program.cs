@@ -20,6 +20,7 @@ namespace StreamServices
             "subgift <from> <to>         Twitch USERNOTICE subgift\n" +
             "anonsubgift <to>            Twitch USERNOTICE anonsubgift\n" +
             "ping                        Twitch PING\n" +
+            "batch <command>; <command>  the Twitch chat lines of the commands in one frame\n" +
             "control <name> <controlId>  relay onCommand for a button (w a s d x y)\n" +
             "screen <name> <x> <y>       relay onCommand for the screen control\n" +
             "quit";
@@ -128,6 +129,9 @@ namespace StreamServices
                     break;
                 case "ping":
                     TwitchIrc.Ping();
+                    break;
+                case "batch":
+                    TwitchIrc.Batch(() => Array.ForEach((words[1] + " " + rest).Split(';'), command => Run(command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries))));
                     break;
                 case "control":
                     TwitchRelay.Command(Fixture.User(words[1]), words[2], null);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
@@ -96,6 +97,7 @@ namespace StreamServices
     /// </summary>
     public class TwitchIrc : ServiceSocket<TwitchIrc>
     {
+        private static StringBuilder batch;
         private bool authorized;
         private string nick;
 
@@ -144,8 +146,24 @@ namespace StreamServices
             }
         }
 
+        /// <summary>Runs the commands with their IRC lines sent to each client in one frame, as Twitch does in busy chat.</summary>
+        public static void Batch(Action commands)
+        {
+            batch = new StringBuilder();
+            commands();
+            string frame = batch.ToString();
+            batch = null;
+            Console.WriteLine($"[TwitchIrc] one frame to {SendAll(frame)} client(s)");
+        }
+
         private static void Broadcast(string line)
         {
+            if (batch != null)
+            {
+                batch.Append(line + "\r\n");
+                Console.WriteLine($"[TwitchIrc] batched: {line}");
+                return;
+            }
             int count = SendAll(line + "\r\n");
             Console.WriteLine($"[TwitchIrc] to {count} client(s): {line}");
         }

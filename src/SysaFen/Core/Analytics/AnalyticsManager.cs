@@ -35,6 +35,10 @@ namespace SysaFen.Core.Analytics
 
         internal override Task<bool> Destroy()
         {
+            MelraVia.GamePhaseManager.OnGameStart -= GameControl_OnGameStart;
+            MelraVia.GamePhaseManager.OnGameEnd -= GameControl_OnGameEnd;
+            MelraVia.PlayerManager.OnActivePlayer -= PlayerManager_OnActivePlayer;
+
             // After this, raising these events throws until new handlers are attached;
             // ReportRawEvent is left as it is.
             ReportGameStart = null;
@@ -91,12 +95,13 @@ namespace SysaFen.Core.Analytics
             int playerCount = playersInCurrentSession.Count;
             int totalInteractions = interactionsInCurrentSession;
             int viewersAtLastStart = viewersAtStart;
+            DateTimeOffset gameStartTimestamp = startTimestamp;
             DateTimeOffset endTimestamp = DateTimeOffset.Now;
             MelraVia.StreamAPI.GetCurrentViewers(count =>
             {
                 viewersAtEnd = count;
 
-                ReportGameEnd(startTimestamp,
+                ReportGameEnd(gameStartTimestamp,
                     endTimestamp,
                     viewersAtLastStart,
                     viewersAtEnd,

@@ -42,11 +42,13 @@ namespace SysaFen.Core.Commands
             commandEventDict = new Dictionary<Type, CommandHandler>();
 
             // Both chat and interactive input feed the same handler, so a message is parsed alike
-            // from either source.
+            // from either source. Unsubscribing first keeps a Reinitialize from subscribing twice.
+            MelraVia.StreamChat.OnChatMessage -= InteractionHandler;
             MelraVia.StreamChat.OnChatMessage += InteractionHandler;
 
             if (MelraVia.Interactive != null)
             {
+                MelraVia.Interactive.OnInteraction -= InteractionHandler;
                 MelraVia.Interactive.OnInteraction += InteractionHandler;
             }
 
@@ -88,6 +90,12 @@ namespace SysaFen.Core.Commands
 
         internal override Task<bool> Destroy()
         {
+            MelraVia.StreamChat.OnChatMessage -= InteractionHandler;
+            if (MelraVia.Interactive != null)
+            {
+                MelraVia.Interactive.OnInteraction -= InteractionHandler;
+            }
+
             OnCoordinateCommand = null;
             OnArrowCommand = null;
             OnCompassCommand = null;

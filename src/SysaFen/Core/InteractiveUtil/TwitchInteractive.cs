@@ -34,7 +34,7 @@ namespace SysaFen.Core.InteractiveUtil
 
         /// <summary>
         /// Returns false without reconnecting when already connected. The returned task completes
-        /// only from OnOpen, so a socket that never opens leaves the caller waiting.
+        /// with true from OnOpen, or with false when the socket closes first.
         /// </summary>
         internal override async Task<bool> Connect()
         {
@@ -69,7 +69,7 @@ namespace SysaFen.Core.InteractiveUtil
 
                 SetInteractiveMode(currentInteractiveMode);
 
-                connectTaskSource.SetResult(true);
+                connectTaskSource.TrySetResult(true);
             };
 
             websocket.OnClose += (sender, e) =>
@@ -77,6 +77,7 @@ namespace SysaFen.Core.InteractiveUtil
                 engineHelper.Log("[TwitchInteractive] OnClose: " + e.Reason + " (" + e.Code + ")");
 
                 connected = false;
+                connectTaskSource.TrySetResult(false);
             };
 
             websocket.OnError += (sender, e) =>

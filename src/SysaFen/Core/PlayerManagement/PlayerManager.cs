@@ -33,8 +33,6 @@ namespace SysaFen.Core.PlayerManagement
             //register to StreamChat messages
             MelraVia.StreamChat.OnChatMessage += MessageHandler;
 
-            // Subscribes again every time it runs. Reinitialize therefore adds a second set of
-            // command handlers to the same CommandManager unless Destroy ran in between.
             SetupCommandManager();
 
             return Task.FromResult(true);
@@ -45,6 +43,8 @@ namespace SysaFen.Core.PlayerManagement
             // Disposes all players before the events are cleared, so no handler can fire on a
             // disposed player.
             Reset();
+
+            MelraVia.StreamChat.OnChatMessage -= MessageHandler;
 
             OnNewPlayer = null;
             OnActivePlayer = null;
@@ -64,6 +64,7 @@ namespace SysaFen.Core.PlayerManagement
             OnInactivePlayer = new InactivePlayerHandler(_ => { });
             OnChatMessage = new ChatMessageHandler((chatter, message) => { });
 
+            MelraVia.StreamChat.OnChatMessage -= MessageHandler;
             MelraVia.StreamChat.OnChatMessage += MessageHandler;
 
             SetupCommandManager();
@@ -71,6 +72,9 @@ namespace SysaFen.Core.PlayerManagement
             return Task.FromResult(true);
         }
 
+        /// <summary>
+        /// Unsubscribing first keeps a Reinitialize from subscribing the handlers twice.
+        /// </summary>
         private void SetupCommandManager()
         {
             if (commandManager == null)
@@ -79,6 +83,10 @@ namespace SysaFen.Core.PlayerManagement
                 return;
             }
 
+            commandManager.OnArrowCommand -= ArrowCommandHandler;
+            commandManager.OnCompassCommand -= CompassCommandHandler;
+            commandManager.OnCoordinateCommand -= CoordinateCommandHandler;
+            commandManager.OnNewCommandParser -= OnNewCommandParser;
             commandManager.OnArrowCommand += ArrowCommandHandler;
             commandManager.OnCompassCommand += CompassCommandHandler;
             commandManager.OnCoordinateCommand += CoordinateCommandHandler;

@@ -69,11 +69,15 @@ namespace SysaFen.Core.PlayerManagement
 
         public bool GetUserInfo(UserInfoCallback callback)
         {
+            // The async void method would hand a StalePlayerException to the synchronization
+            // context instead of the caller, so a disposed player is checked here.
+            if (CheckDisposed())
+            {
+                return false;
+            }
+
             try
             {
-                // Only StalePlayerException from the synchronous part is caught. Since the method
-                // is async void, the disposed check runs before its first await and its exception
-                // still escapes to the caller, so false is never returned.
                 GetUserInfoToCallback(NickName, callback);
             }
             catch (StalePlayerException)
@@ -108,6 +112,11 @@ namespace SysaFen.Core.PlayerManagement
 
         public bool GetAvatarRaw(AvatarCallback callback)
         {
+            if (CheckDisposed())
+            {
+                return false;
+            }
+
             try
             {
                 GetAvatarToCallback(callback);
@@ -145,6 +154,11 @@ namespace SysaFen.Core.PlayerManagement
 
         public bool GetRoles(RolesCallback callback)
         {
+            if (CheckDisposed())
+            {
+                return false;
+            }
+
             try
             {
                 GetRolesToCallback(callback);

@@ -128,11 +128,11 @@ namespace SysaFen.Core.StreamAPIUtil {
                     name = nickName,
                     avatarUrl = null
                 };
+                nickNameToUserInfo[nickName] = userInfo;
+                return userInfo;
             }
 
 
-            // This also runs after a non-200 status and parses that body; a parse error or an
-            // empty result then replaces the failure entry.
             try {
                 JArray results = JArray.Parse(searchTask.body);
                 if (results.Count < 1) {

@@ -140,7 +140,8 @@ namespace SysaFen.Core.StreamChatUtil {
             websocket.OnClose += (sender, e) => {
                 engineHelper.Log($"[MixerChat] OnClose: {e.Reason} ({e.Code})");
                 // A close before authentication fails the wait and triggers a retry; after
-                // success, TrySetException does nothing.
+                // success, TrySetException does nothing and the chat is no longer connected.
+                this.connected = false;
                 connectTaskSource.TrySetException(new ConnectException($"Connection closed unexpected: {e.Reason} ({e.Code})"));
             };
 
@@ -165,9 +166,14 @@ namespace SysaFen.Core.StreamChatUtil {
                     return;
                 }
 
-                // the auth reply counts as success only when its error is null
+                // the auth reply counts as success only when its error is null; an error fails the
+                // attempt, which closes its socket
                 if ((string)root["type"] == "reply" && (int)root["id"] == authMessageId && root["error"].Type == JTokenType.Null) {
                     connectTaskSource.TrySetResult(true);
+                }
+                else if ((string)root["type"] == "reply" && (int)root["id"] == authMessageId) {
+                    websocket.Close();
+                    connectTaskSource.TrySetException(new ConnectException("Authentication refused: " + root["error"].ToString(Formatting.None)));
                 }
             };
 
@@ -176,6 +182,11 @@ namespace SysaFen.Core.StreamChatUtil {
 
             // Wait till connect okay
             await connectTaskSource.Task;
+            // A Disconnect during the wait could not reach this socket.
+            if (!shouldRetry) {
+                websocket.Close();
+                return false;
+            }
             // The handshake handler is swapped for the regular handler only after authentication,
             // so chat frames are not buffered before it.
             websocket.OnMessage -= connectHandler;

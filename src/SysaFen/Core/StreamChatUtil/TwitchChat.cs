@@ -24,11 +24,11 @@ namespace SysaFen.Core.StreamChatUtil {
         private bool connected;
         private Queue<Message> messageQueue = new Queue<Message>();
         /// <summary>
-        /// Group 1 is the display-name tag and group 2 is the text after the last " :" on PRIVMSG
+        /// Group 1 is the display-name tag and group 2 is the text after the channel on PRIVMSG
         /// lines; lines without tags do not match.
         /// </summary>
         private readonly Regex messageRE =
-            new Regex(@".*display-name=([^;]+);.* :.*!.* PRIVMSG #.* :([\S ]*)");
+            new Regex(@".*display-name=([^;]+);.* :.*!.* PRIVMSG #\S* :([\S ]*)");
         private String currentChannel = String.Empty;
 
         public TwitchChat(StreamChatManager manager, IEngineHelper engineHelper) : base(manager, engineHelper) {
@@ -49,14 +49,17 @@ namespace SysaFen.Core.StreamChatUtil {
                 this.engineHelper.LogWarning("[TwitchChat] Configuration incomplete. Check your config file.");
             }
 
+            // A frame may carry several IRC lines, each ended by CRLF.
             websocket.OnMessage += (sender, e) => {
-                var message = this.ParseMessage(e.Data);
-                if (message != null) {
-                    lock (messageQueue) {
-                        messageQueue.Enqueue(message);
+                foreach (var line in e.Data.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)) {
+                    var message = this.ParseMessage(line);
+                    if (message != null) {
+                        lock (messageQueue) {
+                            messageQueue.Enqueue(message);
+                        }
                     }
+                    this.EmitRawMessage(line);
                 }
-                this.EmitRawMessage(e.Data);
             };
 
             TaskCompletionSource<bool> connectTaskSource = new TaskCompletionSource<bool>();
@@ -66,9 +69,11 @@ namespace SysaFen.Core.StreamChatUtil {
             websocket.OnClose += (sender, e) => {
                 this.engineHelper.Log($"[TwitchChat] OnClose: {e.Reason} ({e.Code})");
                 this.connected = false;
+                // A socket that never opened ends the connect with false.
+                connectTaskSource.TrySetResult(false);
             };
             // The send order follows IRC login: capabilities, PASS, NICK, then JOIN. Connect
-            // completes on open, before the login is confirmed.
+            // completes on open, before the login is confirmed, or on a close before the open.
             websocket.OnOpen += (sender, e) => {
                 websocket.Send("CAP REQ :twitch.tv/tags twitch.tv/commands");
                 websocket.Send("PASS oauth:" + config.OAuthToken);
