@@ -82,6 +82,10 @@ namespace SysaFen.Tests
 
                 Assert.Empty(ConfigRegistry.Instance.GetConfig<AdsConfig>().Assets);
                 Assert.True(CoreSandbox.Logged(LogType.Warning, "[AdsConfig] Warning! invalid config file"));
+
+                Directory.Delete(Path.Combine(sandbox.Dir, "config"), true);
+                CoreSandbox.ForgetConfigs();
+                Assert.Equal("", ConfigRegistry.Instance.GetConfig<TwitchConfig>().ChannelName);
             }
         }
 
