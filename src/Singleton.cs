@@ -24,7 +24,7 @@ public abstract class Singleton<T> : MonoBehaviour
     {
         if (_instance == null)
         {
-            _instance = FindObjectOfType<T>();
+            _instance = this as T;
         }
 
         else if (_instance != this)

@@ -77,7 +77,8 @@ namespace Tests.Game
                 Assert.Contains(ears.Heard, h => h.clip == district);
                 Assert.True(Db(mixer, "SFXVolume") < -30f, "not muted at start");
                 Assert.True(Engine.RunUntil(() => Db(mixer, "SFXVolume") > -6.03f, 2f), "no fade in");
-                Assert.Equal(-6.02f, Db(mixer, "AmbVol"), 2);
+                Assert.True(Engine.RunUntil(() => Db(mixer, "AmbVol") > -0.01f, 1.1f), "ambience not back at its own level");
+                Assert.Equal(-6.02f, Db(mixer, "SFXVolume"), 2);
 
                 Devices.PointerEnter(button);
                 Devices.Click(button);

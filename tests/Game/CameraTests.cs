@@ -76,6 +76,20 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void TheIdleTourStopsWhileItWaitsForTheDistricts()
+        {
+            using (var town = new TownScene(cameraAndPanels: true))
+            {
+                town.CameraManager.StartIdleCam();
+                town.CameraManager.StopIdleCam();
+                Assert.False(town.CameraManager.IsIdleMovementActive);
+                town.Start();
+                town.CameraManager.StartIdleCam();
+                Assert.True(town.CameraManager.IsIdleMovementActive);
+            }
+        }
+
+        [Fact]
         public void OrbitCamBuildingHiderAndNameLabelFollowTheCamera()
         {
             using (new Stage())

@@ -93,6 +93,20 @@ namespace Tests.Game
                 Assert.True(second == null);
                 Assert.Same(ceiling, CeilingCollider.Instance);
                 Assert.True(CoreSandbox.Logged(LogType.Warning, "More than one CeilingColliders in scene!"));
+
+                // Singletons woken in another order than the scene lists them: the first awake stays, the other goes.
+                var holder = new GameObject("Holder");
+                holder.SetActive(false);
+                var listedFirst = new GameObject("Listed first");
+                listedFirst.SetActive(false);
+                var later = listedFirst.AddComponent<SelectionHandler>();
+                var awakeFirst = Child(holder, "Awake first").AddComponent<SelectionHandler>();
+                listedFirst.transform.SetParent(holder.transform);
+                listedFirst.SetActive(true);
+                holder.SetActive(true);
+                Engine.Step();
+                Assert.True(later == null);
+                Assert.Same(awakeFirst, SelectionHandler.Instance);
             }
         }
     }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Text;
 using SysaFen.Game.ViewerTown;
 using SysaFen.Tests;
 using Xunit;
@@ -43,6 +45,25 @@ namespace Tests.Game
                 Assert.True(town.Services.Has("GET /api/v1/channels/10000002/users?where=username:eq:Frank -> 200"));
                 Assert.False(town.Services.Has("query=Frank"));
                 Assert.True(town.Viewer("Frank").IsFollower && town.Viewer("Frank").IsSubscriber);
+            }
+        }
+
+        /// <summary>A stranger's chat goes to the user of that name, not to whom the user search lists first, and is pooled.</summary>
+        [Fact]
+        public void AStrangersChatGoesToTheSearchResultOfItsName()
+        {
+            using (var mixer = new LocalHttpServer((request, body, response) => LocalHttpServer.Send(response, 200, "application/json", Encoding.UTF8.GetBytes(
+                request.Url.AbsolutePath == "/api/v1/users/search" ? "[{\"id\": 30000002, \"username\": \"Gwendolyn\"}, {\"id\": 30000001, \"username\": \"Gwen\"}]"
+                : request.Url.AbsolutePath.EndsWith("/relationship") ? "{\"status\": {\"follows\": null}}" : "[]"))))
+            using (var town = new TownScene())
+            {
+                town.Start();
+                Environment.SetEnvironmentVariable("STANDIN_ROUTES", Environment.GetEnvironmentVariable("STANDIN_ROUTES") + ",https://mixer.com/api=" + mixer.Url + "/api");
+                town.Chat("Gwen", "hi");
+                town.Chat("Gwen", "again");
+                Assert.Equal("30000001", town.Viewer("Gwen").Id);
+                Assert.Null(town.Viewer("Gwendolyn"));
+                Assert.Single(mixer.Received, r => r.StartsWith("GET /api/v1/users/search"));
             }
         }
     }

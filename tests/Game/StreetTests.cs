@@ -98,6 +98,7 @@ namespace Tests.Game
                 Devices.PressKey(KeyCode.Space);
                 Engine.Step();
                 Assert.All(old, part => Assert.True(part == null));
+                Assert.Single(StreetGrid.partGrid);
                 Assert.Equal(new[] { false, false, true, false }, At<StartCross>(0, 0).endings);
             }
         }

@@ -44,6 +44,12 @@ namespace Tests.Game
                 Assert.Empty(idle);
                 Assert.True(Engine.RunUntil(() => idle.Count > 0, 0.2f), "no idle ability after 7.5 s");
 
+                // Chat while a command runs leaves it running: no idle ability takes over.
+                town.Chat("Bob", "!follow Alice");
+                town.Chat("Bob", "right behind you");
+                Engine.RunUntil(() => false, 8f);
+                Assert.IsType<AbilityFollow>(town.Character("Bob").GetCurrentAbility());
+
                 var carla = town.Character("Carla");
                 var npc = Started(carla);
                 carla.LoseControl();

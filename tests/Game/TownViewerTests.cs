@@ -55,6 +55,21 @@ namespace Tests.Game
                 Engine.RunUntil(() => false, 5.1f);
                 Assert.False(town.HighlightTitle.transform.parent.gameObject.activeSelf);
                 Assert.False(town.HighlightCam.enabled);
+
+                // The streamer, known without a character, follows: the first highlight finds none, the one queued as
+                // the character comes shows; the camera leaves the character afterwards and outlives it.
+                town.Constellation("OnFollower", "{\"following\": true, \"user\": {\"id\": 10000001, \"username\": \"Streamer\"}}");
+                Assert.False(town.HighlightTitle.transform.parent.gameObject.activeSelf);
+                town.Highlight.DismissCurrentHighlight();
+                Engine.Step();
+                Assert.True(town.HighlightTitle.transform.parent.gameObject.activeSelf);
+                Assert.True(town.HighlightCam.enabled);
+                Assert.Equal("Streamer", town.HighlightName.text);
+                town.Highlight.DismissCurrentHighlight();
+                Engine.Step();
+                UnityEngine.Object.Destroy(town.Character("Streamer").gameObject);
+                Engine.Step();
+                Assert.True(town.HighlightCam != null, "the highlight camera went with the character");
             }
         }
 

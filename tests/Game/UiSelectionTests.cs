@@ -52,6 +52,20 @@ namespace Tests.Game
                 handler.UnselectCurrent();
                 Assert.Equal(none, Tint(alicesHouse));
 
+                // A hovered pair clicked keeps its selected look when the pointer moves on; a house whose owner has no
+                // character (the streamer's) or an empty plot selects alone.
+                handler.Hover(alice, alicesHouse);
+                handler.Select(alice);
+                handler.Hover(dave, davesHouse);
+                Assert.Equal(Color.white, Tint(alice));
+                Assert.Equal(Color.white, Tint(alicesHouse));
+                town.Municipality.GetViewerPlot(town.Viewer("Streamer"), out DevelopablePlot streamersHouse);
+                handler.Select(streamersHouse);
+                Assert.Equal(Color.white, Tint(streamersHouse));
+                Assert.Equal(none, Tint(alice));
+                handler.Select(Object.FindObjectsOfType<DevelopablePlot>().First(plot => !plot.IsDeveloped));
+                Assert.Equal(none, Tint(streamersHouse));
+
                 var sign = davesHouse.GetComponentInChildren<BuildingSign>().GetComponent<MeshRenderer>().material;
                 var avatar = Sprite.Create(new Texture2D(8, 8), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f));
                 dave.Viewer.UpdateAvatar(avatar);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using SysaFen.Game.ViewerTown;
 using SysaFen.Game.ViewerTown.StreetGeneration;
 using SysaFen.Tests;
@@ -133,6 +134,15 @@ namespace Tests.Game
                 Vector3 target = plot.transform.position + Vector3.up * 4f;
                 Near(target + plot.transform.forward * 7f + plot.transform.up * 2f, rig.position);
                 Near((target - rig.position).normalized, rig.forward);
+
+                // Hiding the panel with a tab open releases the tab's camera; the next viewer shown opens the tab again.
+                Click(panel, "camButton");
+                typeof(ViewerPanel).GetMethod("Hide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);
+                Assert.False(viewerCam.enabled);
+                Assert.Null(viewerCam.transform.parent);
+                Devices.Click(PlayerButtonFor(dave.Viewer));
+                Assert.True(viewerCam.enabled);
+                Assert.Same(dave.transform, viewerCam.transform.parent);
             }
         }
 

@@ -1,4 +1,5 @@
 // Stand-in for Unity's script attributes (Unity is not available here): inspector hints are markers; RequireComponent is honoured by AddComponent.
+// ISerializationCallbackReceiver is the serializer's callback interface; Instantiate here does not call it.
 using System;
 
 namespace UnityEngine
@@ -94,6 +95,12 @@ namespace UnityEngine
         public string menuName { get; set; }
         public string fileName { get; set; }
         public int order { get; set; }
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
     }
 
 }

@@ -12,7 +12,7 @@ namespace SysaFen.Game.ViewerTown
     /// dictionary from those lists.
     /// </summary>
     [Serializable]
-    public class AudioClipList<T> where T : Enum
+    public class AudioClipList<T> : ISerializationCallbackReceiver where T : Enum
     {
         public List<T> _keys = new List<T>();
         public List<AudioClip> _values = new List<AudioClip>();

@@ -46,8 +46,9 @@ namespace SysaFen.Game.ViewerTown
         public void Deactivate()
         {
             IsRunning = false;
-            // Only valid after Initialize has set rigidBody.
-            rigidBody.velocity = Vector3.zero;
+            // rigidBody is set by Initialize, which may still wait for the district manager.
+            if (rigidBody != null)
+                rigidBody.velocity = Vector3.zero;
         }
 
         void Initialize()

@@ -28,6 +28,11 @@ namespace SysaFen.Game.ViewerTown
             base.Destroy();
 
             characterMovement.ExecutedAbilityFinished -= OnAbilityFinished;
+            if (retryRoutine != null)
+            {
+                character.StopCoroutine(retryRoutine);
+                retryRoutine = null;
+            }
         }
 
         private void OnAbilityFinished()
@@ -50,9 +55,11 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         private bool ExecuteNewAbility(int tries = 5)
         {
-            if(tries == 0 && retryRoutine == null)
+            if(tries == 0)
             {
-                retryRoutine = character.StartCoroutine(RetryExecution(TRIES));
+                if (retryRoutine == null)
+                    retryRoutine = character.StartCoroutine(RetryExecution(TRIES));
+                return false;
             }
 
             if (characterMovement.ExecuteRandomAbility())
@@ -60,8 +67,6 @@ namespace SysaFen.Game.ViewerTown
                 return true;
             }
 
-            // The recursion continues after the retry has been scheduled, and no branch stops it
-            // at zero.
             return ExecuteNewAbility(tries - 1); 
         }
 

@@ -18,8 +18,11 @@ namespace SysaFen.Game.ViewerTown
             this.viewer = viewer;
         }
 
-        ~CharacterBrainPlayer()
+        public override void Destroy()
         {
+            base.Destroy();
+
+            characterMovement.ExecutedAbilityFinished -= OnAbilityFinished;
             if (idleCoroutine != null)
             {
                 character.StopCoroutine(idleCoroutine);
@@ -69,7 +72,7 @@ namespace SysaFen.Game.ViewerTown
 
                 // Speech does not stop an ability, but it restarts the idle loop if nothing is
                 // running.
-                if (idleCoroutine == null)
+                if (idleCoroutine == null && characterMovement.GetCurrentAbility() == null)
                 {
                     idleCoroutine = character.StartCoroutine(IdleCoroutine());
                 }

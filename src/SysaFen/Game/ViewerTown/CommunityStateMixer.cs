@@ -297,10 +297,11 @@ namespace SysaFen.Game.ViewerTown
             CheckMixerResponse(response);
 
             var json = JArray.Parse(response.body);
-            // The search may match several users; the first result is taken.
-            if (json.Count > 0)
+            // The search may match several users; only the one with this name is taken.
+            var user = json.FirstOrDefault(u => string.Equals((string)u["username"], userName, StringComparison.OrdinalIgnoreCase));
+            if (user != null)
             {
-                return ParseViewer((JObject)json[0]);
+                return ParseViewer((JObject)user);
             }
             throw new ViewerNotFoundException("[CommunityStateMixer] Stranger not found.");
         }

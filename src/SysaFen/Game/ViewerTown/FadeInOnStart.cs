@@ -56,17 +56,16 @@ namespace SysaFen.Game.ViewerTown
         IEnumerator HandleFadeIn()
         {
             float volume = 0f;
-            // Both channels go up to the SFX start level, so ambience ends at the SFX volume, not
-            // its own saved one. If the SFX level is zero, the loop never runs and both stay
-            // muted.
-            while (volume < SFXVolStart)
+            // Each channel goes up to its own start level; the fade runs until the higher one is
+            // reached.
+            while (volume < Mathf.Max(SFXVolStart, AMBVolStart))
             {
                 yield return new WaitForFixedUpdate();
                 // Rises by one full unit per fadeDuration seconds. With 2 s and a 0.02 s step,
                 // that is 0.01 per step, so a target of 0.8 takes about 1.6 s.
-                volume = Mathf.Clamp(volume + Time.fixedDeltaTime / fadeDuration, 0, SFXVolStart);
-                Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(volume));
-                Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(volume));
+                volume = Mathf.Clamp(volume + Time.fixedDeltaTime / fadeDuration, 0, Mathf.Max(SFXVolStart, AMBVolStart));
+                Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(Mathf.Min(volume, SFXVolStart)));
+                Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(Mathf.Min(volume, AMBVolStart)));
             }
         }
 

@@ -120,12 +120,14 @@ namespace SysaFen.Game.ViewerTown
                     highlightCam.transform.position = character.transform.position + character.transform.forward * 5f + character.transform.up * 2f;
                     highlightCam.transform.LookAt(character.transform.position);
                     highlightCam.enabled = true;
+                    highlightPanel.gameObject.SetActive(true);
                 }
                 else
                 {
                     Debug.Log("Couldn't find CharManager of Viewer: " + highlight.viewer.Nickname);
 
                     highlightCam.enabled = false;
+                    highlightCam.transform.parent = null;
                     highlightPanel.gameObject.SetActive(false);
                 }
 
@@ -137,6 +139,8 @@ namespace SysaFen.Game.ViewerTown
 
 
             highlightCam.enabled = false;
+            // Detached so the camera is not destroyed together with the last character.
+            highlightCam.transform.parent = null;
             highlightPanel.gameObject.SetActive(false);
             coroutine = null;
         }

@@ -57,21 +57,22 @@ namespace SysaFen.Game.ViewerTown
                     long timedif = eventinfo.timestamp;
                     long baseStepTime = 100;
                     long elapsedTime = timedif;
-                    // Destroy clears isActive, which stops reading before the next line, but a
-                    // wait already underway still finishes.
+                    // Destroy clears isActive, which stops reading before the next line and ends a
+                    // wait already underway without dispatching its event.
                     while (((line = sr.ReadLine()) != null) && isActive)
                     {
                         EventInfo eventInfo = ParseLine(line);
                         // Advances by measured wall time rather than by the requested 100 ms step,
                         // so slow frames do not stretch the replay; an event with an earlier
                         // timestamp fires at once.
-                        while (elapsedTime < eventInfo.timestamp)
+                        while (elapsedTime < eventInfo.timestamp && isActive)
                         {
                             long realtime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                             await engineHelper.WaitForSeconds((float)baseStepTime / 1000);
                             elapsedTime += DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - realtime;
                         }
-                        HandleEvent(eventInfo);
+                        if (isActive)
+                            HandleEvent(eventInfo);
                     }
                 }
             }

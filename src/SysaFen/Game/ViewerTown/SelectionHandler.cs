@@ -39,11 +39,11 @@ namespace SysaFen.Game.ViewerTown
         {
             UnselectCurrent();
 
-            Municipality.Instance.GetViewer(plot, out var viewer);
-            SocietyManagement.Instance.GetCharacterManager(viewer, out var character);
-
-            currentCharacter = character.GetComponentInChildren<CharacterSelection>();
-            currentCharacter?.Select();
+            if (Municipality.Instance.GetViewer(plot, out var viewer) && SocietyManagement.Instance.GetCharacterManager(viewer, out var character))
+            {
+                currentCharacter = character.GetComponentInChildren<CharacterSelection>();
+                currentCharacter?.Select();
+            }
 
             currentPlot = plot.GetComponentInChildren<BuildingSelection>();
             currentPlot?.Select();
@@ -102,8 +102,9 @@ namespace SysaFen.Game.ViewerTown
 
         void UnhoverCurrent()
         {
-            currentHoveredCharacter?.Unselect();
-            currentHoveredPlot?.Unselect();
+            // A hovered element that was selected since keeps its selected look.
+            if (currentHoveredCharacter != currentCharacter) currentHoveredCharacter?.Unselect();
+            if (currentHoveredPlot != currentPlot) currentHoveredPlot?.Unselect();
 
             currentHoveredCharacter = null;
             currentHoveredPlot = null;

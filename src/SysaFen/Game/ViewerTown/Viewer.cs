@@ -156,12 +156,11 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         public bool UpdateAvatarUrl(string avatarUrl)
         {
-            // Leaves the avatar unchanged when the new URL is empty, or when this viewer has no
-            // URL at all.
-            if (AvatarUrl == null || string.IsNullOrEmpty(avatarUrl)) return false;
+            // Leaves the avatar unchanged when the new URL is empty.
+            if (string.IsNullOrEmpty(avatarUrl)) return false;
             // The avatar is reloaded only when the URL actually changes, so repeated updates with
             // the same URL cost nothing.
-            if (!AvatarUrl.Equals(avatarUrl))
+            if (!avatarUrl.Equals(AvatarUrl))
             {
                 AvatarUrl = avatarUrl;
                 AvatarManager.Instance.LoadAvatar(this);

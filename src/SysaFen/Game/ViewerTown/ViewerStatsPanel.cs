@@ -111,6 +111,7 @@ namespace SysaFen.Game.ViewerTown
         internal void Hide()
         {
             Reset();
+            if (currentPanel != null) currentPanel.Disable();
             gameObject.SetActive(false);
         }
     }

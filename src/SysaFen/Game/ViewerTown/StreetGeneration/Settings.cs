@@ -65,10 +65,12 @@ namespace SysaFen.Game.ViewerTown.StreetGeneration
         public void DestroyCity()
         {
             // Building stays blocked while pieces are removed and is allowed again once the grid
-            // is empty.
+            // is empty. Destroy waits for the end of the frame, so each part is deactivated at
+            // once: its Update and pending extend must not build into the emptied grid.
             StreetGrid.IsBuildingAllowed = false;
             foreach (var i in StreetGrid.partGrid)
             {
+                i.Value.gameObject.SetActive(false);
                 Destroy(i.Value.gameObject);
             }
             // The grid is cleared only after the loop, since changing a collection while
