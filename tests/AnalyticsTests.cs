@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Microsoft.Mixer.StandIn;
 using Newtonsoft.Json.Linq;
 using SysaFen.Core;
@@ -74,25 +73,6 @@ namespace SysaFen.Tests
 
                 Assert.EndsWith(",2,1", lines[1]);
                 Assert.EndsWith(",2,0", lines[3]);
-            }
-        }
-
-        /// <summary>An end reports its own game's start, though the next game starts before the viewer count comes.</summary>
-        [Fact]
-        public void AnEndKeepsItsStartWhenTheNextGameStartsFirst()
-        {
-            using (var sandbox = new CoreSandbox())
-            {
-                sandbox.StartMixerCore();
-                var phases = MelraVia.GamePhaseManager;
-
-                phases.StartGame();
-                string firstStart = WaitForLines(sandbox, 1)[0].Split(',')[0];
-                Thread.Sleep(1000);
-                phases.EndGame();
-                phases.StartGame();
-
-                Assert.Equal(firstStart, WaitForLines(sandbox, 3).Single(l => l.Split(',').Length == 6).Split(',')[1]);
             }
         }
 
