@@ -37,8 +37,8 @@ namespace SysaFen.Core.StreamChatUtil {
 					break;
 				case MainConfig.Platform.Twitch:
 					var twitchChat = new TwitchChat(this, engineHelper);
-					// For Twitch, the handler is assigned only after the open, so calls made
-					// before then log "not ready".
+					// For Twitch, the handler is assigned only once the socket opened or closed, so
+					// calls made before then log "not ready".
 					await twitchChat.Connect();
 					this.currentChatHandler = twitchChat;
 					break;
