@@ -168,12 +168,14 @@ namespace SysaFen.Core.StreamChatUtil {
 
                 // the auth reply counts as success only when its error is null; an error fails the
                 // attempt, which closes its socket
-                if ((string)root["type"] == "reply" && (int)root["id"] == authMessageId && root["error"].Type == JTokenType.Null) {
-                    connectTaskSource.TrySetResult(true);
-                }
-                else if ((string)root["type"] == "reply" && (int)root["id"] == authMessageId) {
-                    websocket.Close();
-                    connectTaskSource.TrySetException(new ConnectException("Authentication refused: " + root["error"].ToString(Formatting.None)));
+                if ((string)root["type"] == "reply" && (int)root["id"] == authMessageId) {
+                    if (root["error"].Type == JTokenType.Null) {
+                        connectTaskSource.TrySetResult(true);
+                    }
+                    else {
+                        websocket.Close();
+                        connectTaskSource.TrySetException(new ConnectException("Authentication refused: " + root["error"].ToString(Formatting.None)));
+                    }
                 }
             };
 
