@@ -3,7 +3,7 @@ namespace SysaFen.Core {
    public delegate void OnDestroyedDelegate();
    public delegate void OnInitializedDelegate();
    /// <summary>
-   /// elapsed is the time since the previous update.
+   /// elapsed is the engine time since start, on the clock of IEngineHelper.Time.
    /// </summary>
    public delegate void OnUpdateDelegate(float elapsed);
    /// <summary>

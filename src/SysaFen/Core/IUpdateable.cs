@@ -1,7 +1,7 @@
 namespace SysaFen.Core {
 
    /// <summary>
-   /// Receives elapsed, the time since the previous update.
+   /// Receives elapsed, the engine time since start, on the clock of IEngineHelper.Time.
    /// </summary>
    internal interface IUpdateable {
 
