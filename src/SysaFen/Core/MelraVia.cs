@@ -335,12 +335,12 @@ namespace SysaFen.Core
             IsConstructed = false;
 
             // Notify
-            var destoryListeners = OnDestroyed;
+            var destroyListeners = OnDestroyed;
 
             OnInitialized = delegate { };
             OnDestroyed = delegate { };
 
-            destoryListeners();
+            destroyListeners();
 
             return true;
         }

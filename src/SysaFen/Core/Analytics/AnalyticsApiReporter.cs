@@ -117,27 +117,24 @@ namespace SysaFen.Core.Analytics
                 return userId;
             }
 
-            string userIdHack = string.Empty;
-
             var config = MelraVia.ConfigRegistry.GetConfig<MainConfig>();
 
             switch (config.CurrentPlatform)
             {
                 case MainConfig.Platform.Mixer:
                     MixerConfig mixerConfig = MelraVia.ConfigRegistry.GetConfig<MixerConfig>();
-                    userIdHack = $"m{mixerConfig.UserId}";
+                    userId = $"m{mixerConfig.UserId}";
                     break;
                 case MainConfig.Platform.Twitch:
                     TwitchConfig twitchConfig = MelraVia.ConfigRegistry.GetConfig<TwitchConfig>();
-                    userIdHack = $"t{twitchConfig.UserId}";
+                    userId = $"t{twitchConfig.UserId}";
                     break;
                 default:
-                    userIdHack = string.Empty;
+                    userId = string.Empty;
                     break;
             }
 
-            userId = userIdHack;
-            return userIdHack;
+            return userId;
         }
     }
 }

@@ -173,8 +173,6 @@ namespace SysaFen.Core.InteractiveUtil
                 return null;
             }
 
-            Message result;
-
             string message = string.Empty;
 
             if ((string)jsonData["method"] == "onCommand")
@@ -204,13 +202,11 @@ namespace SysaFen.Core.InteractiveUtil
             {
                 userIdToken = jsonData["params"]["userId"];
             }
-            result = new Message
+            return new Message
             {
                 nickName = (string)userIdToken,
                 message = message
             };
-
-            return result;
         }
 
         public override void AddGroup(string groupName)

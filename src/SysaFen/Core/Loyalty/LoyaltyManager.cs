@@ -275,37 +275,37 @@ namespace SysaFen.Core.Loyalty
                 { "Content-Type", "application/json" },
                 { "SB-Platform",  platform }
             };
-            var request = await engineHelper.MakeWebRequest(API_ENDPOINT + path, headerDict, "POST", payload.ToString(Formatting.None));
+            var response = await engineHelper.MakeWebRequest(API_ENDPOINT + path, headerDict, "POST", payload.ToString(Formatting.None));
 
-            return CheckAndParseResponse(request);
+            return CheckAndParseResponse(response);
 
         }
 
         private async Task<JObject> GetRequest(string path)
         {
-            var request = await engineHelper.MakeWebRequest(API_ENDPOINT + path, null, "GET", null);
+            var response = await engineHelper.MakeWebRequest(API_ENDPOINT + path, null, "GET", null);
 
-            return CheckAndParseResponse(request);
+            return CheckAndParseResponse(response);
         }
 
         /// <summary>
         /// Converts every non-200 status and every unparsable body into RequestException, the one
         /// type the callers catch.
         /// </summary>
-        private JObject CheckAndParseResponse(WebRequestResponse request)
+        private JObject CheckAndParseResponse(WebRequestResponse response)
         {
-            if (request.statusCode != 200)
+            if (response.statusCode != 200)
             {
-                throw new RequestException($"Request was not successful, server responded with: {request.statusCode}: {request.statusMessage} - {request.body}");
+                throw new RequestException($"Request was not successful, server responded with: {response.statusCode}: {response.statusMessage} - {response.body}");
             }
 
             try
             {
-                return JObject.Parse(request.body);
+                return JObject.Parse(response.body);
             }
             catch (JsonReaderException e)
             {
-                throw new RequestException("Got a malformed response: " + request.body, e);
+                throw new RequestException("Got a malformed response: " + response.body, e);
             }
         }
 

@@ -35,8 +35,7 @@ namespace SysaFen.Core.StreamAPIUtil {
         }
 
         internal async override Task<UserInfo> GetUserInfo(string nickName) {
-            UserInfo userInfo = await FetchUserInfo(nickName);
-            return userInfo;
+            return await FetchUserInfo(nickName);
         }
 
         internal async override Task<WebRequestTextureResponse> GetAvatar(string nickName) {
@@ -84,16 +83,16 @@ namespace SysaFen.Core.StreamAPIUtil {
             // Strips the one-character prefix; for example "m123" gives "123".
             string userId = userInfo.id.Substring(1);
 
-            var relationshipTask = await this.engineHelper.MakeWebRequest(
+            var relationshipResponse = await this.engineHelper.MakeWebRequest(
                 $"{MIXER_API_ENDPOINT}/channels/{channelId}/relationship?user={userId}", mixerHeaders, "GET", "");
 
-            if (relationshipTask.statusCode != 200) {
-                this.engineHelper.LogWarning($"[MixerAPI] api call to /channels/{channelId}/relationship?user={userId} not successfull: {relationshipTask.statusCode} - {relationshipTask.statusMessage}");
+            if (relationshipResponse.statusCode != 200) {
+                this.engineHelper.LogWarning($"[MixerAPI] api call to /channels/{channelId}/relationship?user={userId} not successfull: {relationshipResponse.statusCode} - {relationshipResponse.statusMessage}");
                 return roles;
             }
 
             try {
-                JObject relationship = JObject.Parse(relationshipTask.body);
+                JObject relationship = JObject.Parse(relationshipResponse.body);
 
                 // Role strings are passed through unchanged; following adds "follower".
                 roles.AddRange(relationship["status"]["roles"].Select(p => (string)p));
@@ -105,7 +104,7 @@ namespace SysaFen.Core.StreamAPIUtil {
                 }
             }
             catch (JsonReaderException) {
-                this.engineHelper.LogWarning("[MixerAPI] failed to parse JSON for GetRoles: " + relationshipTask.body);
+                this.engineHelper.LogWarning("[MixerAPI] failed to parse JSON for GetRoles: " + relationshipResponse.body);
             }
 
             return roles;
@@ -118,10 +117,10 @@ namespace SysaFen.Core.StreamAPIUtil {
                 return userInfo;
             }
 
-            var searchTask = await this.engineHelper.MakeWebRequest($"{MIXER_API_ENDPOINT}/users/search?query={nickName}", mixerHeaders, "GET", "");
+            var searchResponse = await this.engineHelper.MakeWebRequest($"{MIXER_API_ENDPOINT}/users/search?query={nickName}", mixerHeaders, "GET", "");
 
-            if (searchTask.statusCode != 200) {
-                this.engineHelper.LogWarning($"[MixerAPI] api call to /users/search?query={nickName} not successfull: {searchTask.statusCode} - {searchTask.statusMessage}");
+            if (searchResponse.statusCode != 200) {
+                this.engineHelper.LogWarning($"[MixerAPI] api call to /users/search?query={nickName} not successfull: {searchResponse.statusCode} - {searchResponse.statusMessage}");
                 // upon failed api calls we leave the user without an avatar
                 userInfo = new UserInfo {
                     id = $"?{nickName}",
@@ -134,7 +133,7 @@ namespace SysaFen.Core.StreamAPIUtil {
 
 
             try {
-                JArray results = JArray.Parse(searchTask.body);
+                JArray results = JArray.Parse(searchResponse.body);
                 if (results.Count < 1) {
                     engineHelper.Log("[MixerAPI] user not found");
                     userInfo = new UserInfo {
@@ -152,7 +151,7 @@ namespace SysaFen.Core.StreamAPIUtil {
                 }
             }
             catch (JsonReaderException) {
-                this.engineHelper.LogWarning("[MixerAPI] failed to parse JSON for FetchUserInfo: " + searchTask.body);
+                this.engineHelper.LogWarning("[MixerAPI] failed to parse JSON for FetchUserInfo: " + searchResponse.body);
                 // upon failed api calls we leave the user without an avatar
                 userInfo = new UserInfo {
                     id = $"?{nickName}",

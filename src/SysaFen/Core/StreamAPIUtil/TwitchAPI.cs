@@ -211,7 +211,7 @@ namespace SysaFen.Core.StreamAPIUtil
 
             // Queries the configured channel. An offline stream returns an empty "data" array,
             // which leaves the count at 0.
-            var response = await engineHelper.MakeWebRequest($"https://api.twitch.tv/helix/streams?user_id={userId}", twitchHeaders);
+            var response = await engineHelper.MakeWebRequest($"{TWITCH_API_ENDPOINT}/streams?user_id={userId}", twitchHeaders);
             if (response.statusCode != 200)
             {
                 engineHelper.LogWarning($"[TwitchAPI] api call to /streams?user_id={userId} not successfull: {response.statusCode} - {response.statusMessage}");

@@ -88,19 +88,19 @@ namespace SysaFen.Core.StreamChatUtil {
             };
 
             engineHelper.Log("[MixerChat] Attempting to connect to chat");
-            var chatTask = await this.engineHelper.MakeWebRequest(CHAT_API + config.ChannelId, headers, "GET", "");
-            if (chatTask.statusCode != 200) {
-                throw new ConnectException($"Failed to fetch chat endpoint: {chatTask.statusCode} - {chatTask.statusMessage}");
+            var chatResponse = await this.engineHelper.MakeWebRequest(CHAT_API + config.ChannelId, headers, "GET", "");
+            if (chatResponse.statusCode != 200) {
+                throw new ConnectException($"Failed to fetch chat endpoint: {chatResponse.statusCode} - {chatResponse.statusMessage}");
             }
 
             // parse the response body JSON.
             JObject response;
             try {
-                response = JObject.Parse(chatTask.body);
+                response = JObject.Parse(chatResponse.body);
             }
             catch (JsonReaderException e) {
                 this.engineHelper.LogWarning($"[MixerChat] Failed to parse JSON from chat api response: {e.Data}");
-                throw new ConnectException("Failed to parse JSON: " + chatTask.body, e);
+                throw new ConnectException("Failed to parse JSON: " + chatResponse.body, e);
             }
 
             // A missing authkey ends the connection without a retry, because it returns false

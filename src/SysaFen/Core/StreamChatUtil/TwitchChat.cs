@@ -91,11 +91,11 @@ namespace SysaFen.Core.StreamChatUtil {
         }
 
         private Message ParseMessage(string rawMessage) {
-            Match re = messageRE.Match(rawMessage);
-            if (re.Success) {
+            Match match = messageRE.Match(rawMessage);
+            if (match.Success) {
                 return new Message {
-                    nickName = re.Groups[1].Value,
-                    message = re.Groups[2].Value
+                    nickName = match.Groups[1].Value,
+                    message = match.Groups[2].Value
                 };
             }
             else if (rawMessage.StartsWith("PING")) {
