@@ -16,7 +16,7 @@ namespace SysaFen.Game.ViewerTown
         void Start()
         {
             mainCam = Camera.main;
-            mixer = Singleton<AudioManager>.Instance.Mixer;
+            mixer = AudioManager.Instance.Mixer;
         }
 
         // Update is called once per frame

@@ -33,7 +33,7 @@ namespace SysaFen.Game.ViewerTown
 
         public override void Reset()
         {
-            var audio = Singleton<AudioManager>.Instance;
+            var audio = AudioManager.Instance;
 
             // These channel strings must match the ones assigned in LoadValues. The music slider
             // uses "AmbVol".
@@ -46,7 +46,7 @@ namespace SysaFen.Game.ViewerTown
 
         void LoadValues()
         {
-            var audio = Singleton<AudioManager>.Instance;
+            var audio = AudioManager.Instance;
 
             masterVolumeSlider.ChannelName = "MasterVolume";
             musicVolumeSlider.ChannelName = "AmbVol";
@@ -79,7 +79,7 @@ namespace SysaFen.Game.ViewerTown
             // Changes reported without a channel name are dropped.
             if (!string.IsNullOrEmpty(channelName))
             {
-                Singleton<AudioManager>.Instance.SetVolume(channelName, newVolume);
+                AudioManager.Instance.SetVolume(channelName, newVolume);
             }
         }
 

@@ -37,7 +37,7 @@ namespace SysaFen.Game.ViewerTown
         {
             // None means the button stays silent.
             if (click != Sound.SFX.None)
-                Singleton<AudioManager>.Instance.Play(click);
+                AudioManager.Instance.Play(click);
         }
 
         bool ButtonAvailable()
@@ -50,7 +50,7 @@ namespace SysaFen.Game.ViewerTown
         public void OnPointerEnter(PointerEventData eventData)
         {
             if (hover != Sound.SFX.None)
-                Singleton<AudioManager>.Instance.Play(hover);
+                AudioManager.Instance.Play(hover);
         }
     }
 }

@@ -16,23 +16,23 @@ namespace SysaFen.Game.ViewerTown
 
         void OnEnable()
         {
-            Singleton<DistrictManager>.Instance.OnNewDistrict += UpdateBoundaries;
+            DistrictManager.Instance.OnNewDistrict += UpdateBoundaries;
         }
 
         void OnDisable()
         {
-            if(Singleton<DistrictManager>.Instance != null)
+            if(DistrictManager.Instance != null)
             {
-                Singleton<DistrictManager>.Instance.OnNewDistrict -= UpdateBoundaries;
+                DistrictManager.Instance.OnNewDistrict -= UpdateBoundaries;
             }
         }
 
         void UpdateBoundaries()
         {
-            var dimensions = Singleton<DistrictManager>.Instance.GetGridDimensions();
+            var dimensions = DistrictManager.Instance.GetGridDimensions();
             Int2 min = dimensions.Item1;
             Int2 max = dimensions.Item2;
-            District district = Singleton<DistrictManager>.Instance.GetFirstDistrict();
+            District district = DistrictManager.Instance.GetFirstDistrict();
             // The grid is padded by one cell on each side, then scaled to world units by the first
             // district's scale.
             Vector3 minWorld = Vector3.Scale((min - Int2.one).ToVector3XZ(), district.transform.lossyScale);

@@ -57,10 +57,10 @@ namespace SysaFen.Game.ViewerTown
             // F cancels the idle tour and starts orbiting the target set by SetFollowTarget.
             if(Input.GetKeyDown(KeyCode.F))
             {
-                Singleton<CameraMovementManager>.Instance.StopIdleCam();
+                CameraMovementManager.Instance.StopIdleCam();
                 StartFollowing();
             }
-            if (!Singleton<CameraMovementManager>.Instance.IsIdleMovementActive)
+            if (!CameraMovementManager.Instance.IsIdleMovementActive)
             {
                 CalculateRotation();
                 CalculateMovement();
@@ -69,7 +69,7 @@ namespace SysaFen.Game.ViewerTown
 
         void FixedUpdate()
         {
-            if (Singleton<CameraMovementManager>.Instance.IsIdleMovementActive)
+            if (CameraMovementManager.Instance.IsIdleMovementActive)
                 return;
 
             if (IsFollowing)

@@ -29,9 +29,9 @@ namespace SysaFen.Game.ViewerTown
         {
             if(!IsInitialized)
             {
-                if (!Singleton<DistrictManager>.Instance.IsInitialized)
+                if (!DistrictManager.Instance.IsInitialized)
                 {
-                    Singleton<DistrictManager>.Instance.OnInitialized += Initialize;
+                    DistrictManager.Instance.OnInitialized += Initialize;
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace SysaFen.Game.ViewerTown
         {
             rigidBody = GetComponent<Rigidbody>();
 
-            startDistrict = Singleton<DistrictManager>.Instance.GetFirstDistrict();
+            startDistrict = DistrictManager.Instance.GetFirstDistrict();
             if(startDistrict != null)
             {
                 currentDistrict = startDistrict;
@@ -113,7 +113,7 @@ namespace SysaFen.Game.ViewerTown
                 {
                     // With more than two districts it flies between them. With two or fewer it
                     // stays put and only turns toward each in turn.
-                    if (Singleton<DistrictManager>.Instance.NumDistricts > 2)
+                    if (DistrictManager.Instance.NumDistricts > 2)
                     {
                         // Within 10 units of the point above the goal, it picks the next one.
                         if (Vector3.Distance(currentDistrict.transform.position + offset, transform.position) < 10f)

@@ -38,21 +38,21 @@ namespace SysaFen.Game.ViewerTown
             // are not checked.
             if (!ReferenceEquals(citizens, null))
             {
-                citizens.SetValue(Singleton<SocietyManagement>.Instance.CitizenCount.ToString());
+                citizens.SetValue(SocietyManagement.Instance.CitizenCount.ToString());
             }
 
             if (!ReferenceEquals(talkers, null))
             {
-                talkers.SetValue(Singleton<SocietyManagement>.Instance.ActivePlayerCount.ToString());
+                talkers.SetValue(SocietyManagement.Instance.ActivePlayerCount.ToString());
             }
 
             if (!ReferenceEquals(buildings, null))
             {
-                buildings.SetValue(Singleton<Municipality>.Instance.BuildingCount.ToString());
+                buildings.SetValue(Municipality.Instance.BuildingCount.ToString());
             }
 
             //  populate player lists
-            var players = Singleton<SocietyManagement>.Instance.Players;
+            var players = SocietyManagement.Instance.Players;
             var mods = new List<Viewer>();
             var subscribers = new List<Viewer>();
             var followers = new List<Viewer>();

@@ -26,7 +26,7 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         public District GetNeighbourInDirection(Int2 direction)
         {
-            return Singleton<DistrictManager>.Instance.GetDistrict(Cell + direction);
+            return DistrictManager.Instance.GetDistrict(Cell + direction);
         }
     }
 }

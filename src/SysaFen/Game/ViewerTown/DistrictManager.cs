@@ -74,7 +74,7 @@ namespace SysaFen.Game.ViewerTown
             grid.Add(cell, district);
 
             Debug.Log("[DistrictManager] New district at " + cell);
-            Singleton<AudioManager>.Instance.Play(Sound.SFX.NewDistrict);
+            AudioManager.Instance.Play(Sound.SFX.NewDistrict);
             OnNewDistrict();
             return district;
         }

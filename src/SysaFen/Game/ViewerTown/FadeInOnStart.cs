@@ -17,31 +17,31 @@ namespace SysaFen.Game.ViewerTown
 
         void Start()
         {
-            if(Singleton<AudioManager>.Instance.Initialized)
+            if(AudioManager.Instance.Initialized)
             {
                 GetSFXVol();
             }
             else
             {
-                Singleton<AudioManager>.Instance.OnInitialized += GetSFXVol;
+                AudioManager.Instance.OnInitialized += GetSFXVol;
             }
         }
 
         void GetSFXVol()
         {
-            SFXVolStart = Singleton<AudioManager>.Instance.GetVolume("SFXVolume");
-            AMBVolStart = Singleton<AudioManager>.Instance.GetVolume("AmbVol");
+            SFXVolStart = AudioManager.Instance.GetVolume("SFXVolume");
+            AMBVolStart = AudioManager.Instance.GetVolume("AmbVol");
             // Zero becomes -144 dB through LinearToDecibel, which is silent.
-            Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(0));
-            Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(0));
+            AudioManager.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(0));
+            AudioManager.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(0));
 
-            if (Singleton<Game>.Instance.IsInitialized)
+            if (Game.Instance.IsInitialized)
             {
                 FadeIn();
             }
             else
             {
-                Singleton<Game>.Instance.Initialized += FadeIn;
+                Game.Instance.Initialized += FadeIn;
             }
         }
 
@@ -49,7 +49,7 @@ namespace SysaFen.Game.ViewerTown
         {
             // Removed before starting so the fade runs only once, even if Initialized is raised
             // again.
-            Singleton<Game>.Instance.Initialized -= FadeIn;
+            Game.Instance.Initialized -= FadeIn;
             StartCoroutine(HandleFadeIn());
         }
 
@@ -64,8 +64,8 @@ namespace SysaFen.Game.ViewerTown
                 // Rises by one full unit per fadeDuration seconds. With 2 s and a 0.02 s step,
                 // that is 0.01 per step, so a target of 0.8 takes about 1.6 s.
                 volume = Mathf.Clamp(volume + Time.fixedDeltaTime / fadeDuration, 0, Mathf.Max(SFXVolStart, AMBVolStart));
-                Singleton<AudioManager>.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(Mathf.Min(volume, SFXVolStart)));
-                Singleton<AudioManager>.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(Mathf.Min(volume, AMBVolStart)));
+                AudioManager.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(Mathf.Min(volume, SFXVolStart)));
+                AudioManager.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(Mathf.Min(volume, AMBVolStart)));
             }
         }
 

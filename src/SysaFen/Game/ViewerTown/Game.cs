@@ -52,7 +52,7 @@ namespace SysaFen.Game.ViewerTown
                     subsAndMods.Add(viewer);
                 }
             }
-            Singleton<SocietyManagement>.Instance.Init(viewerCount, subsAndMods.ToArray());
+            SocietyManagement.Instance.Init(viewerCount, subsAndMods.ToArray());
 
             communityState.OnViewerUpdate += HandleViewerUpdate;
             communityState.OnViewerMessage += HandleViewerMessage;
@@ -82,14 +82,14 @@ namespace SysaFen.Game.ViewerTown
             var communityViewer = JsonConvert.DeserializeObject<CommunityStateViewer>(json);
             // Null when a known viewer did not change.
             Viewer viewer = StreamStatus.UpdateViewer(ToViewer(communityViewer, false));
-            Singleton<SocietyManagement>.Instance.HandleViewerUpdate(viewer);
+            SocietyManagement.Instance.HandleViewerUpdate(viewer);
         }
 
         private void HandleViewerMessage(string viewerId, string message)
         {
             if (StreamStatus.Viewers.TryGetValue(viewerId, out Viewer viewer))
             {
-                Singleton<SocietyManagement>.Instance.HandleViewerUpdate(viewer, message);
+                SocietyManagement.Instance.HandleViewerUpdate(viewer, message);
             }
             else
             {

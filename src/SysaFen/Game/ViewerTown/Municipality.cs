@@ -16,14 +16,14 @@ namespace SysaFen.Game.ViewerTown
 
         private void Start()
         {
-            Singleton<Game>.Instance.StreamStatus.ViewerJoined += ViewerJoined;
+            Game.Instance.StreamStatus.ViewerJoined += ViewerJoined;
         }
 
         private void OnDestroy()
         {
-            if (Singleton<Game>.Instance != null)
+            if (Game.Instance != null)
             {
-                Singleton<Game>.Instance.StreamStatus.ViewerJoined -= ViewerJoined;
+                Game.Instance.StreamStatus.ViewerJoined -= ViewerJoined;
             }
         }
 
@@ -34,10 +34,10 @@ namespace SysaFen.Game.ViewerTown
                 return;
             }
 
-            DevelopablePlot plot = FindFreePlot(Singleton<DistrictManager>.Instance.Districts);
+            DevelopablePlot plot = FindFreePlot(DistrictManager.Instance.Districts);
             if (plot == null)
             {
-                District district = Singleton<DistrictManager>.Instance.AddDistrict();
+                District district = DistrictManager.Instance.AddDistrict();
                 plot = FindFreePlot(new[] { district });
             }
             if (plot == null)
@@ -83,7 +83,7 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         public bool GetRandomPlot(out DevelopablePlot plot)
         {
-            DevelopablePlot[] plots = Singleton<DistrictManager>.Instance.Districts.SelectMany(district => district.Plots).ToArray();
+            DevelopablePlot[] plots = DistrictManager.Instance.Districts.SelectMany(district => district.Plots).ToArray();
             plot = plots.Length > 0 ? plots[Random.Range(0, plots.Length)] : null;
             return plot != null;
         }

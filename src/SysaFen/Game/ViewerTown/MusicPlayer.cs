@@ -18,20 +18,20 @@ namespace SysaFen.Game.ViewerTown
         private void Awake()
         {
             musicSource = GetComponent<AudioSource>();
-            if (Singleton<AudioManager>.Instance.Initialized)
+            if (AudioManager.Instance.Initialized)
             {
                 LoadInitTrack();
             }
             else
             {
-                Singleton<AudioManager>.Instance.OnInitialized += LoadInitTrack;
+                AudioManager.Instance.OnInitialized += LoadInitTrack;
             }
         }
 
         void LoadInitTrack()
         {
             // Unsubscribed so that a later OnInitialized does not restart the track.
-            Singleton<AudioManager>.Instance.OnInitialized -= LoadInitTrack;
+            AudioManager.Instance.OnInitialized -= LoadInitTrack;
             currentSound = startSound;
             Play(currentSound, loop);
         }
@@ -43,7 +43,7 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         public void Play(Sound.Music sound, bool loop = false)
         {
-            if(Singleton<AudioManager>.Instance.GetMusic(sound, out AudioClip music))
+            if(AudioManager.Instance.GetMusic(sound, out AudioClip music))
             {
                 if(musicSource != null)
                 {

@@ -11,7 +11,7 @@ namespace SysaFen.Game.ViewerTown
 
         public void Play()
         {
-            Singleton<AudioManager>.Instance.Play(sound);
+            AudioManager.Instance.Play(sound);
         }
     }
 }

@@ -98,7 +98,7 @@ namespace SysaFen.Game.ViewerTown
         {
             StartEndStatistic stat = new StartEndStatistic()
             {
-                duration = Convert.ToInt32((DateTime.UtcNow - Singleton<Game>.Instance.InitializedTime).TotalMilliseconds),
+                duration = Convert.ToInt32((DateTime.UtcNow - Game.Instance.InitializedTime).TotalMilliseconds),
                 viewers = GameStatistics.ViewerCount,
                 followers = GameStatistics.FollowerCount,
                 subscribers = GameStatistics.SubscriberCount,
