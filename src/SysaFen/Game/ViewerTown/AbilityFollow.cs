@@ -35,7 +35,7 @@ namespace SysaFen.Game.ViewerTown
             originalStopDistance = agentToSteer.stoppingDistance;
         }
 
-        protected override string AbilityCommand() => "follow";
+        protected override string AbilityCommand() => GameStatics.Player.Command.Follow;
         public override void Execute(Animator animator, string[] args)
         {
             base.Execute(animator, args);

@@ -16,7 +16,7 @@ namespace SysaFen.Game.ViewerTown
 
         }
 
-        protected override string AbilityCommand() => "goto";
+        protected override string AbilityCommand() => GameStatics.Player.Command.Goto;
       
         public override void Execute(Animator animator, string[] args)
         {

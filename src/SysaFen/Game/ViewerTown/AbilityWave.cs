@@ -11,7 +11,7 @@ namespace SysaFen.Game.ViewerTown
         public AbilityWave(CharacterManager characterManager) : base(characterManager)
         {
         }
-        protected override string AbilityCommand() => "cheer";
+        protected override string AbilityCommand() => GameStatics.Player.Command.Cheer;
         public override void Execute(Animator animator, string[] args)
         {
             base.Execute(animator, args);

@@ -37,9 +37,9 @@ namespace SysaFen.Game.ViewerTown
         {
             // Each name must match a parameter exposed on the mixer, or AddChannel adds nothing
             // for it.
-            AddChannel("MasterVolume");
-            AddChannel("AmbVol");
-            AddChannel("SFXVolume");
+            AddChannel(GameStatics.Audio.Volume.Master);
+            AddChannel(GameStatics.Audio.Volume.Music);
+            AddChannel(GameStatics.Audio.Volume.SFX);
             
             audioclipManager.Initialize();
 

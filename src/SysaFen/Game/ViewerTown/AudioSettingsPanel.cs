@@ -35,11 +35,11 @@ namespace SysaFen.Game.ViewerTown
         {
             var audio = AudioManager.Instance;
 
-            // These channel strings must match the ones assigned in LoadValues. The music slider
-            // uses "AmbVol".
-            audio.ResetVolume("MasterVolume");
-            audio.ResetVolume("AmbVol");
-            audio.ResetVolume("SFXVolume");
+            // These channels must match the ones assigned in LoadValues. The music slider
+            // uses the Music channel.
+            audio.ResetVolume(GameStatics.Audio.Volume.Master);
+            audio.ResetVolume(GameStatics.Audio.Volume.Music);
+            audio.ResetVolume(GameStatics.Audio.Volume.SFX);
 
             LoadValues();
         }
@@ -48,13 +48,13 @@ namespace SysaFen.Game.ViewerTown
         {
             var audio = AudioManager.Instance;
 
-            masterVolumeSlider.ChannelName = "MasterVolume";
-            musicVolumeSlider.ChannelName = "AmbVol";
-            sfxVolumeSlider.ChannelName = "SFXVolume";
+            masterVolumeSlider.ChannelName = GameStatics.Audio.Volume.Master;
+            musicVolumeSlider.ChannelName = GameStatics.Audio.Volume.Music;
+            sfxVolumeSlider.ChannelName = GameStatics.Audio.Volume.SFX;
 
-            masterVolumeSlider.LoadValue(audio.GetVolume("MasterVolume"));
-            musicVolumeSlider.LoadValue(audio.GetVolume("AmbVol"));
-            sfxVolumeSlider.LoadValue(audio.GetVolume("SFXVolume"));
+            masterVolumeSlider.LoadValue(audio.GetVolume(GameStatics.Audio.Volume.Master));
+            musicVolumeSlider.LoadValue(audio.GetVolume(GameStatics.Audio.Volume.Music));
+            sfxVolumeSlider.LoadValue(audio.GetVolume(GameStatics.Audio.Volume.SFX));
         }
 
         void OnEnable()

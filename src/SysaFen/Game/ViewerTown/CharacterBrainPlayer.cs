@@ -48,10 +48,10 @@ namespace SysaFen.Game.ViewerTown
         {
             // Input starting with '!' is a command; anything else, including empty input, is
             // treated as speech.
-            if (input.Length > 0 && input[0] == '!')
+            if (input.Length > 0 && input[0] == GameStatics.Player.Command.Prefix)
             {
                 // Execute ability
-                input = input.TrimStart('!').ToLower();
+                input = input.TrimStart(GameStatics.Player.Command.Prefix).ToLower();
                 // RemoveEmptyEntries collapses repeated spaces, so "!jump  high" gives ["jump",
                 // "high"].
                 string[] args = input.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);

@@ -121,7 +121,7 @@ namespace SysaFen.Game.ViewerTown
 
         public bool ExecuteRandomAbility()
         {
-            var commands = new string[] { "goto", "cheer" };
+            var commands = new string[] { GameStatics.Player.Command.Goto, GameStatics.Player.Command.Cheer };
 
             List<string> args = new List<string>();
            
@@ -131,7 +131,7 @@ namespace SysaFen.Game.ViewerTown
 
             // Without a plot or owner, "goto" gets no target and finishes straight away with an
             // error, which counts as a success here.
-            if(command == "goto" && Municipality.Instance.GetRandomPlot(out DevelopablePlot plot))
+            if(command == GameStatics.Player.Command.Goto && Municipality.Instance.GetRandomPlot(out DevelopablePlot plot))
             {
                 if(Municipality.Instance.GetViewer(plot, out Viewer viewer))
                     args.Add(viewer.Nickname);

@@ -26,10 +26,10 @@ namespace SysaFen.Game.ViewerTown
         {
             switch(command)
             {
-                case "goto":
+                case GameStatics.Player.Command.Goto:
                     IncreaseGoTos();
                     break;
-                case "cheer":
+                case GameStatics.Player.Command.Cheer:
                     IncreaseWaves();
                     break;
                 default:

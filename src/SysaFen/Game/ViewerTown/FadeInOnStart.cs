@@ -29,11 +29,11 @@ namespace SysaFen.Game.ViewerTown
 
         void GetSFXVol()
         {
-            SFXVolStart = AudioManager.Instance.GetVolume("SFXVolume");
-            AMBVolStart = AudioManager.Instance.GetVolume("AmbVol");
+            SFXVolStart = AudioManager.Instance.GetVolume(GameStatics.Audio.Volume.SFX);
+            AMBVolStart = AudioManager.Instance.GetVolume(GameStatics.Audio.Volume.Music);
             // Zero becomes -144 dB through LinearToDecibel, which is silent.
-            AudioManager.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(0));
-            AudioManager.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(0));
+            AudioManager.Instance.Mixer.SetFloat(GameStatics.Audio.Volume.SFX, AudioManager.LinearToDecibel(0));
+            AudioManager.Instance.Mixer.SetFloat(GameStatics.Audio.Volume.Music, AudioManager.LinearToDecibel(0));
 
             if (Game.Instance.IsInitialized)
             {
@@ -64,8 +64,8 @@ namespace SysaFen.Game.ViewerTown
                 // Rises by one full unit per fadeDuration seconds. With 2 s and a 0.02 s step,
                 // that is 0.01 per step, so a target of 0.8 takes about 1.6 s.
                 volume = Mathf.Clamp(volume + Time.fixedDeltaTime / fadeDuration, 0, Mathf.Max(SFXVolStart, AMBVolStart));
-                AudioManager.Instance.Mixer.SetFloat("SFXVolume", AudioManager.LinearToDecibel(Mathf.Min(volume, SFXVolStart)));
-                AudioManager.Instance.Mixer.SetFloat("AmbVol", AudioManager.LinearToDecibel(Mathf.Min(volume, AMBVolStart)));
+                AudioManager.Instance.Mixer.SetFloat(GameStatics.Audio.Volume.SFX, AudioManager.LinearToDecibel(Mathf.Min(volume, SFXVolStart)));
+                AudioManager.Instance.Mixer.SetFloat(GameStatics.Audio.Volume.Music, AudioManager.LinearToDecibel(Mathf.Min(volume, AMBVolStart)));
             }
         }
 
