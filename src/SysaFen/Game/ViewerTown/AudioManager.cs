@@ -59,7 +59,7 @@ namespace SysaFen.Game.ViewerTown
             {
                 if (audioMixer.GetFloat(channelName, out float defaultVolume))
                 {
-                    ChannelData clip = new ChannelData
+                    ChannelData channel = new ChannelData
                     {
                         channelName = channelName,
                         defaultVolume = DecibelToLinear(defaultVolume)
@@ -67,18 +67,18 @@ namespace SysaFen.Game.ViewerTown
 
                     if (SaveGame.Settings.Get(channelName, out float savedVolume))
                     {
-                        clip.currentVolume = savedVolume;                        
+                        channel.currentVolume = savedVolume;                        
                         audioMixer.SetFloat(channelName, LinearToDecibel(savedVolume));
                     }
                     else
                     {
-                        clip.currentVolume = clip.defaultVolume;
+                        channel.currentVolume = channel.defaultVolume;
                         // With nothing saved, the default is written to the settings so later
                         // reads find it.
-                        SaveGame.Settings.Set(channelName, clip.currentVolume);
+                        SaveGame.Settings.Set(channelName, channel.currentVolume);
                     }
-                    channels.Add(channelName, clip);
-                    return clip;
+                    channels.Add(channelName, channel);
+                    return channel;
                 }
             }
 

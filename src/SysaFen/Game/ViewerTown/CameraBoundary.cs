@@ -30,8 +30,8 @@ namespace SysaFen.Game.ViewerTown
         void UpdateBoundaries()
         {
             var dimensions = DistrictManager.Instance.GetGridDimensions();
-            Int2 min = dimensions.Item1;
-            Int2 max = dimensions.Item2;
+            Int2 min = dimensions.min;
+            Int2 max = dimensions.max;
             District district = DistrictManager.Instance.GetFirstDistrict();
             // The grid is padded by one cell on each side, then scaled to world units by the first
             // district's scale.

@@ -120,8 +120,8 @@ namespace SysaFen.Game.ViewerTown
                         {
                             SetNextGoal();
                         }
-                        var x = currentDistrict.transform.position - transform.position + offset;
-                        rigidBody.velocity = x.normalized * speed;
+                        var toGoal = currentDistrict.transform.position - transform.position + offset;
+                        rigidBody.velocity = toGoal.normalized * speed;
                         Quaternion rotationWeWant = Quaternion.LookRotation(currentDistrict.transform.position - transform.position);
                         // Turns toward the district itself, not the raised point, so it looks down
                         // as it travels.

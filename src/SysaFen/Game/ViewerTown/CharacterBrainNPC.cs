@@ -53,7 +53,7 @@ namespace SysaFen.Game.ViewerTown
         /// Tries random abilities with a decreasing count. At zero it schedules a delayed retry
         /// once per pending wait.
         /// </summary>
-        private bool ExecuteNewAbility(int tries = 5)
+        private bool ExecuteNewAbility(int tries = TRIES)
         {
             if(tries == 0)
             {

@@ -105,14 +105,14 @@ namespace SysaFen.Game.ViewerTown
             yield return new WaitForSeconds(7.5f);
 
             int triesLeft = 5;
-            bool abilityDecution = false;
-            while (triesLeft > 0 && !abilityDecution)
+            bool abilityExecuted = false;
+            while (triesLeft > 0 && !abilityExecuted)
             {
-                abilityDecution = characterMovement.ExecuteRandomAbility();
+                abilityExecuted = characterMovement.ExecuteRandomAbility();
                 triesLeft--;
             }
 
-            if (abilityDecution)
+            if (abilityExecuted)
             {
                 // Cleared on success so OnAbilityFinished can start the next idle cycle.
                 idleCoroutine = null;

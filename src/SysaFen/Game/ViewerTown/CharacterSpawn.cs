@@ -18,16 +18,16 @@ namespace SysaFen.Game.ViewerTown
                 {
                     // Looks 2 units in front of the plot and accepts a NavMesh point within 1
                     // unit, on all areas.
-                    if (UnityEngine.AI.NavMesh.SamplePosition(plot.transform.position + plot.transform.forward * 2f, out var hit, 1f, ~0))
+                    if (UnityEngine.AI.NavMesh.SamplePosition(plot.transform.position + plot.transform.forward * 2f, out var hit, 1f, UnityEngine.AI.NavMesh.AllAreas))
                     {
                         return hit.position;
                     }
                 }
             }
 
-            if (Municipality.Instance.GetRandomPlot(out DevelopablePlot plot2))
+            if (Municipality.Instance.GetRandomPlot(out DevelopablePlot randomPlot))
             {
-                if (UnityEngine.AI.NavMesh.SamplePosition(plot2.transform.position + plot2.transform.forward * 2f, out var hit, 1f, ~0))
+                if (UnityEngine.AI.NavMesh.SamplePosition(randomPlot.transform.position + randomPlot.transform.forward * 2f, out var hit, 1f, UnityEngine.AI.NavMesh.AllAreas))
                 {
                     return hit.position;
                 }

@@ -138,15 +138,15 @@ namespace SysaFen.Game.ViewerTown
                     viewerCount = 0
                 };
             }
-            var o = new JObject();
-            o.Add("viewerCount", streamData.viewerCount);
-            o.Add("followerCount", streamData.followerCount);
+            var initialData = new JObject();
+            initialData.Add("viewerCount", streamData.viewerCount);
+            initialData.Add("followerCount", streamData.followerCount);
             // Counts only viewers whose subscribedAt serialized as an integer; null values count
             // as 0.
-            o.Add("subscriberCount", viewers.Sum(t => t["subscribedAt"].Type == JTokenType.Integer ? 1 : 0));
-            o.Add("viewers", viewers);
+            initialData.Add("subscriberCount", viewers.Sum(t => t["subscribedAt"].Type == JTokenType.Integer ? 1 : 0));
+            initialData.Add("viewers", viewers);
 
-            return o.ToString(Formatting.Indented);
+            return initialData.ToString(Formatting.Indented);
         }
 
         public void MockSendMessage(string viewerName, string message)
@@ -266,11 +266,11 @@ namespace SysaFen.Game.ViewerTown
 
         private async Task<JToken> GetFollowerStatus(string channelId, string userId)
         {
-            var r = await EngineHelper.MakeWebRequest($"https://mixer.com/api/v1/channels/{channelId}/relationship?user={userId}");
+            var response = await EngineHelper.MakeWebRequest($"https://mixer.com/api/v1/channels/{channelId}/relationship?user={userId}");
 
-            CheckMixerResponse(r);
+            CheckMixerResponse(response);
 
-            var json = JObject.Parse(r.body);
+            var json = JObject.Parse(response.body);
 
             return json["status"]["follows"];
         }
@@ -417,8 +417,7 @@ namespace SysaFen.Game.ViewerTown
 
             CheckMixerResponse(response);
 
-            var json = JObject.Parse(response.body);
-            return json;
+            return JObject.Parse(response.body);
         }
 
         private void CheckMixerResponse(WebRequestResponse response)

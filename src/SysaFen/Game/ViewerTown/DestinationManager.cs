@@ -32,8 +32,6 @@ namespace SysaFen.Game.ViewerTown
 
         public Vector3 GetNewDestinationForNPC()
         {
-            List<(float probability, Func<Vector3> method)> probabilities = this.probabilities;
-
             // Calculate probability sum
             float probabilitySum = 0f;
             foreach (var option in probabilities)
@@ -43,10 +41,8 @@ namespace SysaFen.Game.ViewerTown
 
             // Choose an option
             float randomValue = Random.Range(0f, probabilitySum);
-            foreach (var option in probabilities)
+            foreach (var (probability, method) in probabilities)
             {
-                float probability = option.probability;
-                Func<Vector3> method = option.method;
                 // With weights 1 and 0 and a roll of 0.4, the first option matches at once. A
                 // zero-weight option can still win when the roll is exactly 0 and it comes first.
                 if (probability >= randomValue)

@@ -15,11 +15,10 @@ namespace SysaFen.Game.ViewerTown
         {
             if (Input.GetKeyDown(KeyCode.G))
             {
-                // Item1 and Item2 are the minimum and maximum grid cells.
                 var gridDimensions = DistrictManager.Instance.GetGridDimensions();
 
-                Int2 min = gridDimensions.Item1;
-                Int2 max = gridDimensions.Item2;
+                Int2 min = gridDimensions.min;
+                Int2 max = gridDimensions.max;
 
                 District firstDistrict = DistrictManager.Instance.GetFirstDistrict();
 

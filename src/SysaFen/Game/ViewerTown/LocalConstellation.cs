@@ -54,9 +54,8 @@ namespace SysaFen.Game.ViewerTown
                     HandleEvent(eventinfo);
                     // Log timestamps are in milliseconds; replay clock starts at the first event's
                     // timestamp so the gaps between events are preserved.
-                    long timedif = eventinfo.timestamp;
                     long baseStepTime = 100;
-                    long elapsedTime = timedif;
+                    long elapsedTime = eventinfo.timestamp;
                     // Destroy clears isActive, which stops reading before the next line and ends a
                     // wait already underway without dispatching its event.
                     while (((line = sr.ReadLine()) != null) && isActive)
@@ -142,9 +141,9 @@ namespace SysaFen.Game.ViewerTown
             {
                 OnFollower(((JObject)data["payload"]));
             }
-            string subResubEvent1 = "channel:" + channelId + ":subscribed";
-            string subResubEvent2 = "channel:" + channelId + ":resubscribed";
-            if (channelValue == subResubEvent1 || channelValue == subResubEvent2)
+            string subscribedEvent = "channel:" + channelId + ":subscribed";
+            string resubscribedEvent = "channel:" + channelId + ":resubscribed";
+            if (channelValue == subscribedEvent || channelValue == resubscribedEvent)
             {
                 OnSubscriber(((JObject)data["payload"]));
             }

@@ -96,14 +96,13 @@ namespace SysaFen.Game.ViewerTown
 
         public static StartEndStatistic GetCurrent()
         {
-            StartEndStatistic stat = new StartEndStatistic()
+            return new StartEndStatistic()
             {
                 duration = Convert.ToInt32((DateTime.UtcNow - Game.Instance.InitializedTime).TotalMilliseconds),
                 viewers = GameStatistics.ViewerCount,
                 followers = GameStatistics.FollowerCount,
                 subscribers = GameStatistics.SubscriberCount,
             };
-            return stat;
         }
 
         public override string ToString()

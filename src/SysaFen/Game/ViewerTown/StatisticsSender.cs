@@ -85,7 +85,7 @@ namespace SysaFen.Game.ViewerTown
             // serialization.
             JObject jsonObj = JObject.FromObject(statistic);
             jsonObj["game_version"] = MelraVia.GAME_VERSION;
-            jsonObj["core_version"] = "1.5.1";
+            jsonObj["core_version"] = MelraVia.MELRAVIA_VERSION;
 
             // Logged even when no analytics sender is available.
             Debug.Log("== STATISTIC ==\n" + jsonObj);

@@ -11,8 +11,8 @@ namespace SysaFen.Game.ViewerTown
     {
         private void Start()
         {
-            // The label is built from the core version constant prefixed with "v".
-            GetComponent<TextMeshProUGUI>().text = "v" + MelraVia.GAME_VERSION + " (c1.5.1)";
+            // The game version prefixed with "v", then the core version prefixed with "c".
+            GetComponent<TextMeshProUGUI>().text = "v" + MelraVia.GAME_VERSION + " (c" + MelraVia.MELRAVIA_VERSION + ")";
         }
     }
 }

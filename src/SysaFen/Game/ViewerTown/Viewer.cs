@@ -183,19 +183,17 @@ namespace SysaFen.Game.ViewerTown
         /// <returns></returns>
         public bool UpdateFollowedAt(DateTime? followedAt)
         {
-            var temp = FollowedAt;
             // Nullable Equals treats two nulls as equal, so clearing an already-null date reports
             // no change.
-            if (!temp.Equals(followedAt))
+            if (!FollowedAt.Equals(followedAt))
             {
                 // Only a change from not following to following counts as a follow. Changing an
                 // existing follow date raises no event.
                 if (!IsFollower && followedAt != null)
                 {
-                    temp = followedAt;
                     // Old follows loaded from history are not announced. A follow 9 minutes old
                     // raises the event, one 11 minutes old does not.
-                    if (temp > DateTime.UtcNow - MAX_EVENT_AGE)
+                    if (followedAt > DateTime.UtcNow - MAX_EVENT_AGE)
                     {
                         OnNewFollower(this);
                     }
@@ -215,8 +213,7 @@ namespace SysaFen.Game.ViewerTown
         /// <returns></returns>
         public bool UpdateSubscribedAt(DateTime? subscribedAt)
         {
-            var temp = SubscribedAt;
-            if (!temp.Equals(subscribedAt))
+            if (!SubscribedAt.Equals(subscribedAt))
             {
                 // A first subscription raises the event no matter how old its date is, unlike
                 // follows.
@@ -226,10 +223,9 @@ namespace SysaFen.Game.ViewerTown
                 }
                 else if (subscribedAt != null && IsSubscriber)
                 {
-                    temp = subscribedAt;
                     // A later subscription date than the stored one is treated as a
                     // resubscription. An earlier date changes the value silently.
-                    if (temp > SubscribedAt)
+                    if (subscribedAt > SubscribedAt)
                     {
                         OnReSubscriber(this);
                     }
@@ -309,15 +305,13 @@ namespace SysaFen.Game.ViewerTown
         {
             // Raises at most one event, and subscriptions take precedence: a viewer who both
             // followed and subscribed within 10 minutes only raises OnNewSubscriber.
-            var temp = SubscribedAt;
-            if (temp != null && (temp > DateTime.UtcNow - MAX_EVENT_AGE))
+            if (SubscribedAt != null && (SubscribedAt > DateTime.UtcNow - MAX_EVENT_AGE))
             {
                 OnNewSubscriber(this);
                 return;
             }
 
-            temp = FollowedAt;
-            if (temp != null && (temp > DateTime.UtcNow - MAX_EVENT_AGE))
+            if (FollowedAt != null && (FollowedAt > DateTime.UtcNow - MAX_EVENT_AGE))
             {
                 OnNewFollower(this);
                 return;
