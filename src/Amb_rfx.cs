@@ -29,11 +29,10 @@ public class Amb_rfx : MonoBehaviour
     {
         if (!initialDelay)
         {
-            var wait1 = new WaitForSeconds(initialDelayTime);
             // Cleared before the first yield so the next Update does not start a second WaitAnim
             // while this one waits.
             playAnim = false;
-            yield return wait1;
+            yield return new WaitForSeconds(initialDelayTime);
             mysource.clip = audioClipArray[Random.Range(0, audioClipArray.Length)];
             // Waits the clip's length plus rnd_max seconds before playing it. A 4 s clip with
             // rnd_max 3 waits 7 s.

@@ -83,19 +83,19 @@ public class SocietyManagement : Singleton<SocietyManagement> {
     /// Instantiate NPC character
     /// </summary>
     private CharacterManager InitNPC(Viewer spawningViewer = null) {
-        CharacterManager result = null;
+        CharacterManager prefab = null;
         switch (charSelectionType) {
             // An unknown selection type falls through to Random.
             default:
-            case CharSelectionType.Random: result = characterPrefabs[Random.Range(0, characterPrefabs.Length)]; break;
+            case CharSelectionType.Random: prefab = characterPrefabs[Random.Range(0, characterPrefabs.Length)]; break;
             // Cycles prefabs by the current character count, which excludes the one being created.
             // With 3 prefabs and 4 characters, this picks index 1.
-            case CharSelectionType.InOrder: result = characterPrefabs[(activePlayers.Count + npcCharacters.Count) % characterPrefabs.Length]; break;
+            case CharSelectionType.InOrder: prefab = characterPrefabs[(activePlayers.Count + npcCharacters.Count) % characterPrefabs.Length]; break;
         }
 
         var spawnPos = characterSpawn.GetSpawnPosition(spawningViewer);
 
-        var cm = Instantiate(result, spawnPos, Quaternion.identity);
+        var cm = Instantiate(prefab, spawnPos, Quaternion.identity);
         cm.Initialize();
         cm.transform.parent = characterContainer;
 

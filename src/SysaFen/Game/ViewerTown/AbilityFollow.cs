@@ -51,11 +51,11 @@ namespace SysaFen.Game.ViewerTown
                     return;
                 }
 
-                if (SocietyManagement.Instance.GetCharacterManager(args[1].TrimStart('@'), out CharacterManager character))
+                if (SocietyManagement.Instance.GetCharacterManager(args[1].TrimStart('@'), out CharacterManager target))
                 {
                     agentToSteer.isStopped = false;
 
-                    charToFollow = character;
+                    charToFollow = target;
 
                     agentToFollow = charToFollow.GetComponent<NavMeshAgent>();
 

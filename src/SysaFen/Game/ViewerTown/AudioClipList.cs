@@ -45,9 +45,8 @@ namespace SysaFen.Game.ViewerTown
         /// </summary>
         internal bool GetSound(T type, out AudioClip audioClip)
         {
-            if (sounds.TryGetValue(type, out AudioClip result))
+            if (sounds.TryGetValue(type, out audioClip))
             {
-                audioClip = result;
                 return true;
             }
             audioClip = null;

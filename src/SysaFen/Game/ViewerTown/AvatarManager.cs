@@ -35,7 +35,7 @@ namespace SysaFen.Game.ViewerTown
 
             if (webResponse.statusCode == 200)
             {
-                var texture = SysaFen.Core.Unity.UnityEngineHelper.ExtractTexture(webResponse);
+                var texture = UnityEngineHelper.ExtractTexture(webResponse);
                 
                 // The pivot is the centre, and the sprite covers the full texture.
                 var sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));

@@ -54,9 +54,9 @@ namespace SysaFen.Game.ViewerTown
             channelId = channelIdToSimulate;
             // One LocalConstellation serves as both event source and chat source, so simulated
             // chat and follow events come from one place.
-            var mixerConstellation = new LocalConstellation(channelId, EngineHelper);
-            this.mixerConstellation = mixerConstellation;
-            streamChat = mixerConstellation;
+            var localConstellation = new LocalConstellation(channelId, EngineHelper);
+            mixerConstellation = localConstellation;
+            streamChat = localConstellation;
         }
 
         protected override async Task<JArray> FetchChannelUsersFromApi(string channelId)

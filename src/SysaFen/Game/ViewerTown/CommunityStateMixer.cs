@@ -275,9 +275,9 @@ namespace SysaFen.Game.ViewerTown
             return json["status"]["follows"];
         }
 
-        private async Task<CommunityStateViewer> FetchChannelViewer(string streamId, string userName)
+        private async Task<CommunityStateViewer> FetchChannelViewer(string channelId, string userName)
         {
-            var response = await EngineHelper.MakeWebRequest($"https://mixer.com/api/v1/channels/{streamId}/users?where=username:eq:{userName}");
+            var response = await EngineHelper.MakeWebRequest($"https://mixer.com/api/v1/channels/{channelId}/users?where=username:eq:{userName}");
 
             CheckMixerResponse(response);
 

@@ -180,9 +180,9 @@ namespace SysaFen.Game.ViewerTown {
             }
 
             try {
-                var isFollower = await GetFollowerStatus(viewer.id);
-                if (isFollower.Item1) {
-                    viewer.followedAt = isFollower.Item2.ToUnixTimeSeconds();
+                var followStatus = await GetFollowerStatus(viewer.id);
+                if (followStatus.isFollower) {
+                    viewer.followedAt = followStatus.followedAt.ToUnixTimeSeconds();
                 }
             } catch (Exception e) {
                 Debug.LogWarning("[CommunityStateTwitch] Failed to check follower status");
@@ -285,7 +285,7 @@ namespace SysaFen.Game.ViewerTown {
             return viewer;
         }
 
-        private async Task<(bool,DateTimeOffset)> GetFollowerStatus(string userId) {
+        private async Task<(bool isFollower, DateTimeOffset followedAt)> GetFollowerStatus(string userId) {
             WebRequestResponse twitchResponse = await EngineHelper.MakeWebRequest(
                 $"https://api.twitch.tv/helix/users/follows?from_id={userId}&to_id={streamerUserId}",
                 twitchHeaders,

@@ -14,11 +14,11 @@ namespace SysaFen.Game.ViewerTown {
       event Action<JObject> OnFollower;      
       event Action<JObject> OnSubscriber;      
 
+      void Connect();
+
       /// <summary>
       /// Destroy is the call that closes the connection and releases it.
       /// </summary>
-      void Connect();
-
       void Destroy();
    }
 }
